@@ -1,0 +1,6 @@
+namespace Quatevia.ePOP3.UI
+{
+	public partial class ConfigurationInterface
+	{
+	}
+}
