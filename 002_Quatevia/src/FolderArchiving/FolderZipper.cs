@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using QUATEVIA.API.PP.Commun.Utils;
+using Quatevia.Outils.ZipLib;
 using Quatevia.Pmsi.ISatisfaction.Metier;
 using Quatevia.Pmsi.Utils;
 namespace FolderArchiving

@@ -2,6 +2,7 @@ namespace SatisfactionBackup {
 using Quatevia.Pmsi.ISatisfaction.Metier;
 using System;
 using System.IO;
+using System.Data.SQLite;
 using System.Text;
 using System.Windows.Forms;
 using Quatevia.Pmsi.ISatisfaction.Donnees;
@@ -44,6 +45,41 @@ using System.Runtime.CompilerServices;
             {
                 msg = String.Format("Sauvegarde ECHEC. {0} Cause probable: {1}", System.Environment.NewLine, ex.Message);
                 MessageBox.Show(msg,"Attention",MessageBoxButtons.OK,MessageBoxIcon.Warning);      
+                return false;
+            }
+        }
+
+
+        /// <summary>
+        /// Marks the patients of the export just made (Moteur.ListPatientsAExporter) as exported,
+        /// with the export date, so that the quota and the next imports count them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool MajPatientsExportes() {
+            try
+            {
+                using (SQLiteConnection cnx = new SQLiteConnection("Data Source=" + paramSQLite.baseSQLite + ";Version=3;"))
+                {
+                    cnx.Open();
+                    using (SQLiteTransaction trans = cnx.BeginTransaction())
+                    using (SQLiteCommand cmd = cnx.CreateCommand())
+                    {
+                        cmd.CommandText = "UPDATE PATIENTS_IMPORTES SET EXPORT = 1, DATE_DERNIER_EXPORT = @date WHERE NUM = @num";
+                        cmd.Parameters.AddWithValue("@date", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+                        SQLiteParameter num = cmd.Parameters.Add("@num", System.Data.DbType.Int32);
+                        foreach (int noPatient in Moteur.ListPatientsAExporter)
+                        {
+                            num.Value = noPatient;
+                            cmd.ExecuteNonQuery();
+                        }
+                        trans.Commit();
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("Mise à jour des patients exportés impossible.{0}{1}", System.Environment.NewLine, ex.Message), "Attention", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
         }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
-using QUATEVIA.API.PP.Commun.Utils;
+using Quatevia.Outils.ZipLib;
 using Quatevia.Pmsi.Commun;
 using Quatevia.Pmsi.ISatisfaction.Donnees;
 using Quatevia.Pmsi.ISatisfaction.Metier;

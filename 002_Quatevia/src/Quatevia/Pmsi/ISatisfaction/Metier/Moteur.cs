@@ -123,6 +123,14 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
         #endregion
         #endregion
 
+        #region Noms des fichiers de travail
+        public static readonly string GuideUtilisation = Constants.App.nomManuelUtilisation;
+        public static readonly string NamePatientsEtabFiltre = "PatientsEtabFiltre.txt";
+        public static readonly string LogPatientsEtab = "PatientsEtab.log";
+        public static readonly string NameSignatureVersionLogicielExport = "SignatureVersionLogicielExport.txt";
+        public static readonly string NameFichierIni = Constants.App.nomFichierIni;
+        #endregion
+
         #region Labels des périodes
         public static Label lblPeriode1;
         public static Label lblPeriode2;
@@ -557,7 +565,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
                 return false;
             }
 
-            if (!FinalCheck.FinalCheckInstance.MajPatientsExportes())
+            if (!SatisfactionBackup.FinalCheckInstance.MajPatientsExportes())
             {
                 return false;
             }

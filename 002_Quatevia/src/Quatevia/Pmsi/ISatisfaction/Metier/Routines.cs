@@ -5,7 +5,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using QUATEVIA.API.PP.Commun.Utils;
+using Quatevia.Outils.ZipLib;
 using Quatevia.Pmsi.ISatisfaction.Metier;
 
 namespace Quatevia.Pmsi.ISatisfaction.Metier

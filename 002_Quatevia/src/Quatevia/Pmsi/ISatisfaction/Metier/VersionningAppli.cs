@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using Quatevia.Pmsi.ISatisfaction.Metier;
-using UtilPOP;
 using System.Xml;
 
 
@@ -30,7 +29,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
             string message;
             try
             {
-                return ControlIntegrite.CalculVersion(listFichiersFull);
+                return Quatevia.ControlIntegrite.ControlIntegrite.CalculVersion(listFichiersFull);
             }
             catch (Exception exc)
             {

@@ -14,7 +14,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
     using Quatevia.Pmsi.ISatisfaction.Donnees;
     using Quatevia.Pmsi.Commun.Ini;
     using Quatevia.Pmsi.Commun;
-    using QUATEVIA.API.PP.Commun.Utils;
+    using Quatevia.Outils.ZipLib;
 
 	public class MultiFiness : System.Windows.Forms.Form
 	{
