@@ -61,7 +61,7 @@ namespace LOTAS
         {
             try
             {
-                return DateTime.ParseExact(String.Format("{0}-{1}-{2}", str2parse.Substring(0, 2), str2parse.Substring(2, 2), str2parse.Substring(4, 4)),
+                return DateTime.ParseExact(String.Format("{0}{1}{2}", str2parse.Substring(0, 2), str2parse.Substring(2, 2), str2parse.Substring(4, 4)),
                                            DATE_FORMAT,
                                            DATE_PROVIDER);
             }

@@ -404,17 +404,17 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 
 
             ChaineRacineNomFichier = ChaineNoFiness + "_" + NumTirage + "_FichierPatientsEtabChiffre";
-            FicPatientsEtabImportLog = Rep.Log + ChaineRacineNomFichier + ".LOG";
-            FicPatientsEtabImportErr = Rep.Log + ChaineRacineNomFichier + ".ERR";
+            FicPatientsEtabImportLog = Rep.Log + @"\" + ChaineRacineNomFichier + ".LOG";
+            FicPatientsEtabImportErr = Rep.Log + @"\" + ChaineRacineNomFichier + ".ERR";
 
 
-            // On copie le fichier MFSatis.bdd local vers le dossier de sauvegarde de données en .BAK
-            string Destination = Rep.SauvIn + ChaineRacineNomFichier + ".BAK";
+            // On copie la base locale vers le dossier de sauvegarde de données en .BAK
+            string Destination = Rep.SauvIn + @"\" + ChaineRacineNomFichier + ".BAK";
             if (File.Exists(Destination))
             {
                 File.Delete(Destination);
             }
-            File.Copy(Rep.Bd + "MFSatis.bdd", Destination);
+            File.Copy(paramSQLite.baseSQLite, Destination);
 
             if (!GestionBase.SupprimerPatientsNonTransmis())
             {
@@ -472,13 +472,13 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
             // On sauvegarde le fichier de la liste des n° FINESS dans le dossier local de travail avant de l'exploiter
             if (!BoolListeFINESS)
             {
-                File.Copy(Rep.Demarrage + "ListeNumFiness.zip", Rep.Wks + "ListeNumFiness.zip", true);
+                File.Copy(Rep.Demarrage + "ListeNumFiness.zip", Rep.Wks + @"\ListeNumFiness.zip", true);
 
                 // On extrait le fichier texte compressé vers le dossier local de travail
                 Encryption.FileCipher.DecryptBackupFiles();
 
                 FinessISatis = new Hashtable();
-                using (StreamReader LireFichier = new StreamReader(Rep.Wks + "ListeNumFiness.txt", Encoding.Default))
+                using (StreamReader LireFichier = new StreamReader(Rep.Wks + @"\ListeNumFiness.txt", Encoding.Default))
                 {
                     String TexteLu;
                     int Numligne = 0;
@@ -497,7 +497,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
                     //Le fermeture du stream est effectuée par le using
                 }
                 // On vérifie que le N° FINESS de la structure est bien répertorié
-                File.Delete(Rep.Wks + "ListeNumFiness.txt");
+                File.Delete(Rep.Wks + @"\ListeNumFiness.txt");
                 BoolListeFINESS = true;
             }
             if (!FinessISatis.ContainsKey(ChaineNoFiness))

@@ -217,6 +217,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             this.IDfiness.Name = "IDfiness";
             this.IDfiness.Size = new Size(93, 20);
             this.IDfiness.TabIndex = 0;
+            this.IDfiness.TextChanged += new EventHandler(this.IDfiness_TextChanged);
             this.label1.AutoSize = true;
             this.label1.Font = new Font("Microsoft Sans Serif", 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
             this.label1.Location = new Point(0x10, 30);
@@ -560,7 +561,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             this.Text = this.RenvoiTitreFenetre();
 
             IniFile fichierIni = new IniFile(Moteur.FichierIniISatisfaction);
-            IDfiness.Text = fichierIni.Lit("FINESS", "filefiness");
+            IDfiness.Text = Moteur.ChaineNoFiness;
+            tbFicPatEtab.Text = fichierIni.Lit("FINESS", "filefiness");
 
             // Fichier ini si utilisateur réinitialise la base
             string ini = string.Empty;
@@ -675,7 +677,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
                 Moteur.ChaineNoFiness = IDfiness.Text;
                 IniFile ini = new IniFile(Moteur.FichierIniISatisfaction);
 
-                ini.Ecrit("FINESS", "filefiness", Moteur.ChaineNoFiness);
+                ini.Ecrit("FINESS", "filefiness", Moteur.FicPatientsEtab);
+                ini.Ecrit(Constantes.IniSection_USERAPPDATAFINESS, Constantes.IniFileData_NOFINESS, Moteur.ChaineNoFiness);
 
                 if (Moteur.ImporterFicPatEtab())
                 {
@@ -711,7 +714,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             SQLiteCommand cmd = null;
             try
             {
-                string cs = "URI=file:" + paramSQLite.baseSQLite + ";Password=CHANGE_ME";
+                string cs = "URI=file:" + paramSQLite.baseSQLite;
                 dbcon = new SQLiteConnection(cs);
                 dbcon.Open();
 
@@ -830,7 +833,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
                 }
 
                 Cursor.Current = Cursors.WaitCursor;
-                string cs = "URI=file:" + paramSQLite.baseSQLite + ";Password=CHANGE_ME";
+                string cs = "URI=file:" + paramSQLite.baseSQLite;
 
                 dbcon = new SQLiteConnection(cs);
                 dbcon.Open();
@@ -1110,6 +1113,15 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         { //Patients transmis
             PatExportes fp = new PatExportes();
             fp.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// Keeps Moteur's FINESS in line with the box, so that Activated gives the typed number
+        /// back after a dialog closes.
+        /// </summary>
+        private void IDfiness_TextChanged(object sender, EventArgs e)
+        {
+            Moteur.ChaineNoFiness = IDfiness.Text;
         }
 
         /// <summary>

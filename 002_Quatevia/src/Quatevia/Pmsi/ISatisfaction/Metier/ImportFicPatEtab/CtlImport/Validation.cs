@@ -291,9 +291,8 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
                 //convert to dd/mm/yyyy
                 dateSortie = pat.DateSortie.Substring(0, 2) + "/" + pat.DateSortie.Substring(2, 2) + "/" + pat.DateSortie.Substring(4, 4);
 
-                // DateTime.Parse uses the current culture, so the dd/MM/yyyy strings assume a
-                // day-first culture.
-                if (DateTime.Parse(dateEntree) > DateTime.Parse(dateSortie))
+                // The dd/MM/yyyy strings are parsed with Routines' format, whatever the culture.
+                if (DateTime.ParseExact(dateEntree, Routines.DATE_FORMAT, Routines.DATE_PROVIDER) > DateTime.ParseExact(dateSortie, Routines.DATE_FORMAT, Routines.DATE_PROVIDER))
                 {
                     erreurs +=
                         "#incohérente;";
@@ -327,7 +326,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
             // dateSortie are set only on that path.
             if (!dateEntreeErronee && !dateSortieErronee)
             {
-                TimeSpan d = DateTime.Parse(dateSortie) - DateTime.Parse(dateEntree);
+                TimeSpan d = DateTime.ParseExact(dateSortie, Routines.DATE_FORMAT, Routines.DATE_PROVIDER) - DateTime.ParseExact(dateEntree, Routines.DATE_FORMAT, Routines.DATE_PROVIDER);
                 // Whole days between the dates, e.g. 01/03 to 03/03 gives 2, which passes the
                 // minimum below.
                 dureeSejour = d.Days;
@@ -337,7 +336,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
                 String s1 = Moteur.DatePeriodeDebut.Substring(6, 2) + "/" + Moteur.DatePeriodeDebut.Substring(4, 2) + "/" + Moteur.DatePeriodeDebut.Substring(0, 4);
                 String s2 = Moteur.DatePeriodeFin.Substring(6, 2) + "/" + Moteur.DatePeriodeFin.Substring(4, 2) + "/" + Moteur.DatePeriodeFin.Substring(0, 4);
 
-                if (DateTime.Parse(dateSortie) < DateTime.Parse(s1) || DateTime.Parse(dateSortie) > DateTime.Parse(s2))
+                if (DateTime.ParseExact(dateSortie, Routines.DATE_FORMAT, Routines.DATE_PROVIDER) < DateTime.ParseExact(s1, Routines.DATE_FORMAT, Routines.DATE_PROVIDER) || DateTime.ParseExact(dateSortie, Routines.DATE_FORMAT, Routines.DATE_PROVIDER) > DateTime.ParseExact(s2, Routines.DATE_FORMAT, Routines.DATE_PROVIDER))
                 {
                     erreurs +=
                         "#hors période;";
