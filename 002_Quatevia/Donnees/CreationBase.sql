@@ -1,8 +1,8 @@
 -- The ISatisfaction database, created on first start by GestionBase.CreationBase.
 -- The imported patients are kept in one table, PATIENTS_IMPORTES. The program's screens and
--- steps name these rows under other names (pt_trans, PATIENTS, InfosPatients, Questionnaires,
--- Etab): each of those is a view over PATIENTS_IMPORTES, and the updates they receive are passed
--- on to it by INSTEAD OF triggers.
+-- steps name these rows under other names (pt_trans, pt_episode, PATIENTS, Etab): each of those
+-- is a view over PATIENTS_IMPORTES, and the updates pt_trans receives are passed on to it by an
+-- INSTEAD OF trigger.
 
 CREATE TABLE PATIENTS_IMPORTES (
     NUM INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -33,8 +33,6 @@ CREATE TABLE PATIENTS_IMPORTES (
     DERNIERE_UF TEXT,
     LIGNE_FIC INTEGER,                     -- line number in the patient file
     TRANSMIT INTEGER,                      -- selection: 0 ticked, 2 unticked, NULL never ticked
-    ERREUR_INT TEXT,
-    ERROR_CODE TEXT,
     DATE_DERNIER_EXPORT TEXT
 );
 
@@ -62,44 +60,39 @@ CREATE TABLE period_unit (origin TEXT, move TEXT, period TEXT, venue TEXT);
 CREATE TABLE ghs (num INTEGER, busines TEXT, ghm TEXT);
 CREATE TABLE count_t3a_mode (num INTEGER);
 
--- The export's quota and candidates.
+-- The export's quota (the exported patients) and its candidates (the ticked patients).
 CREATE VIEW PATIENTS AS
 SELECT NUM AS NoAdminSej, NOM_USAGE AS NOM, PRENOM, SEXE,
        substr(DATE_NAISSANCE, 1, 2) || '/' || substr(DATE_NAISSANCE, 3, 2) || '/' || substr(DATE_NAISSANCE, 5, 4) AS DATE_NAIS,
        NO_FINESS AS NUM_ETAB_REF, EXPORT
-FROM PATIENTS_IMPORTES WHERE ACTIF = 1;
+FROM PATIENTS_IMPORTES WHERE ACTIF = 1 AND (TRANSMIT = 0 OR EXPORT = 1);
 
--- Eligible for export: ticked and not yet exported (1); unticked (12); otherwise 0.
-CREATE VIEW Questionnaires AS
-SELECT NUM AS NoAdminSej, NO_RECUEIL AS NUM_ADMISSION,
-       CASE WHEN EXPORT = 1 THEN 0 WHEN TRANSMIT = 0 THEN 1 WHEN TRANSMIT = 2 THEN 12 ELSE 0 END AS EligibleInd,
-       ERROR_CODE AS Error_code,
-       NOM_USAGE AS familyname, PRENOM AS firstname, NO_IPP AS patientid, NULL AS ucd, NULL AS employee,
-       NULL AS questionnaireversion, NULL AS question_number, NULL AS answer_value, NULL AS question_text,
-       NULL AS answer_item, NULL AS answer_text, NULL AS answer_valeur, NULL AS answer_id,
-       NULL AS idQuestionPrecedente, NULL AS question_id, NULL AS question, NULL AS email,
-       EXPORT AS exporte, NULL AS ghm, NULL AS chemin, NULL AS frame, DATE_SORTIE AS datefin, NULL AS svid767wf
-FROM PATIENTS_IMPORTES WHERE ACTIF = 1;
+-- The survey's questionnaires and the patients' survey data, keyed by NoAdminSej (the NUM of
+-- PATIENTS_IMPORTES). The program reads them; their rows come from the survey.
+CREATE TABLE Questionnaires (
+    NoAdminSej INTEGER,
+    NUM_ADMISSION TEXT,
+    EligibleInd INTEGER,                   -- 0 and 12: not to be exported
+    Error_code TEXT,
+    familyname TEXT, firstname TEXT, patientid TEXT, ucd TEXT, employee TEXT,
+    questionnaireversion TEXT, question_number TEXT, answer_value TEXT, question_text TEXT,
+    answer_item TEXT, answer_text TEXT, answer_valeur TEXT, answer_id TEXT,
+    idQuestionPrecedente TEXT, question_id TEXT, question TEXT, email TEXT, exporte TEXT,
+    ghm TEXT, chemin TEXT, frame TEXT, datefin TEXT, svid767wf TEXT
+);
 
-CREATE TRIGGER Questionnaires_update INSTEAD OF UPDATE OF Error_code ON Questionnaires
-BEGIN
-    UPDATE PATIENTS_IMPORTES SET ERROR_CODE = NEW.Error_code WHERE NUM = OLD.NoAdminSej;
-END;
-
--- The lines of the export file.
-CREATE VIEW InfosPatients AS
-SELECT NUM AS NoAdminSej, SEXE AS Sexe, NULL AS Age, DATE_NAISSANCE AS DateNaissance,
-       DATE_ENTREE AS DateEntree, DATE_SORTIE AS DateSortie, DERNIERE_UF AS NoUF, NULL AS NoUH,
-       TEL_PORT AS TelPortable, TEL_FIXE AS TelFixe, VILLE AS NomCarteVille,
-       NO_RECUEIL AS Champ1, NO_IPP AS Champ2, CIVILITE AS Champ3, NOM_USAGE AS Champ4,
-       PRENOM AS Champ5, ADRESSE1 AS Champ6, ADRESSE2 AS Champ7, CODE_POSTAL AS Champ8,
-       ERREUR_INT AS ErreurInt
-FROM PATIENTS_IMPORTES;
-
-CREATE TRIGGER InfosPatients_update INSTEAD OF UPDATE OF ErreurInt ON InfosPatients
-BEGIN
-    UPDATE PATIENTS_IMPORTES SET ERREUR_INT = NEW.ErreurInt WHERE NUM = OLD.NoAdminSej;
-END;
+CREATE TABLE InfosPatients (
+    NoAdminSej INTEGER PRIMARY KEY,
+    Sexe TEXT,
+    Age INTEGER,
+    DateNaissance TEXT,                    -- ddMMyyyy
+    DateEntree TEXT,                       -- ddMMyyyy
+    DateSortie TEXT,                       -- ddMMyyyy
+    NoUF TEXT, NoUH TEXT, TelPortable TEXT, TelFixe TEXT, NomCarteVille TEXT,
+    Champ1 TEXT, Champ2 TEXT, Champ3 TEXT, Champ4 TEXT,
+    Champ5 TEXT, Champ6 TEXT, Champ7 TEXT, Champ8 TEXT,
+    ErreurInt TEXT
+);
 
 CREATE VIEW Etab AS
 SELECT NUM AS NoPatient, DATE_DERNIER_EXPORT AS DateDernierExport FROM PATIENTS_IMPORTES;

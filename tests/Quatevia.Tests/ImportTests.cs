@@ -114,8 +114,7 @@ namespace Quatevia.Tests
                 Assert.StartsWith("2;#Un séjour plus récent", File.ReadAllLines(Moteur.FicPatientsEtabImportErr, Encoding.Default).Single());
 
                 // MARTIN is exported; a new file may not bring the same IPP again.
-                Moteur.ListPatientsAExporter = new System.Collections.Generic.List<int> { System.Convert.ToInt32(Scalaire("SELECT NUM FROM PATIENTS_IMPORTES WHERE NO_IPP = 'IPP2'")) };
-                Assert.True(SatisfactionBackup.FinalCheckInstance.MajPatientsExportes());
+                Scalaire("UPDATE PATIENTS_IMPORTES SET EXPORT = 1 WHERE NO_IPP = 'IPP2'");
                 Importer(dossier, Ligne("MARTIN", "IPP2"), Ligne("PETIT", "IPP3"));
 
                 Assert.Equal(1, Moteur.EntierNbPatImportes);

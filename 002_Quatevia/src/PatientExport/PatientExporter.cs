@@ -29,14 +29,15 @@ namespace PatientExport
 
                 // construction de la Where
                 String WHERE = String.Empty;
+                Moteur.EntierNbPatDernierExport = 0;
                 // Parcours de la liste des no de patients dont on vient de générer le fichier d'export (ici)
                 foreach (int item in Moteur.ListPatientsAExporter)
                 {
                     // Patient numbers are ints, so they are concatenated straight into the IN
                     // list. For example, 12, 40 and 7 give "12,40,7,".
                     WHERE += "" + item + ",";
-                    // This counter adds to whatever value it already holds and is not reset here.
-                    // WriteSyncLog saves it as NbPatients.
+                    // This counter starts from 0 on each export. WriteSyncLog saves it as
+                    // NbPatients.
                     Moteur.EntierNbPatDernierExport++;
                 }
                 // supprime la dernière virgule

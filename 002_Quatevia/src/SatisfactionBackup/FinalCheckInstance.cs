@@ -35,9 +35,9 @@ using System.Runtime.CompilerServices;
 
                 if (!CopyBackupFiles()) { return false; }
 
-                if (!Routines.ArchiverDossier(Rep.SauvIn, Rep.Sauvegarde + nomArchiveIn, Rep.Sauvegarde)) { return false; }
+                if (!Routines.ArchiverDossier(Rep.SauvIn, Rep.Sauvegarde + "\\" + nomArchiveIn, Rep.Sauvegarde)) { return false; }
       
-                if (!Routines.ArchiverDossier(Rep.SauvOut, Rep.Sauvegarde + nomArchiveOut, Rep.Sauvegarde)) { return false; }
+                if (!Routines.ArchiverDossier(Rep.SauvOut, Rep.Sauvegarde + "\\" + nomArchiveOut, Rep.Sauvegarde)) { return false; }
           
                 return true;
             }
@@ -52,7 +52,8 @@ using System.Runtime.CompilerServices;
 
         /// <summary>
         /// Marks the patients of the export just made (Moteur.ListPatientsAExporter) as exported,
-        /// with the export date, so that the quota and the next imports count them.
+        /// with the export date, so that the quota and the next imports count them, keeps the
+        /// export's draw number for the next one, then saves the export (RunBackup).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool MajPatientsExportes() {
@@ -72,10 +73,14 @@ using System.Runtime.CompilerServices;
                             num.Value = noPatient;
                             cmd.ExecuteNonQuery();
                         }
+                        cmd.Parameters.Clear();
+                        cmd.CommandText = "UPDATE PARAMETRES SET RafraichissementInd = @tirage";
+                        cmd.Parameters.AddWithValue("@tirage", Convert.ToInt32(Moteur.NumTirage));
+                        cmd.ExecuteNonQuery();
                         trans.Commit();
                     }
                 }
-                return true;
+                return RunBackup();
             }
             catch (Exception ex)
             {
@@ -86,21 +91,23 @@ using System.Runtime.CompilerServices;
 
 
         /// <summary>
-        /// Builds names of the form root + date + "_sauvegarde_detail_in.zip", where root is
-        /// ChaineNoFiness + "_" + NumTirage + "_". Each call takes a fresh date string.
+        /// Builds names of the form root + date + "_ISatis-Sauvegarde_detail_in.zip", where root
+        /// is ChaineNoFiness + "_P" + the two-digit period + "_": the layout that the multi-FINESS
+        /// window reads (FINESS, period, date) and the "ISatis-S" mark it lists by. Each call
+        /// takes a fresh date string.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetBackupFileNames() {
 
             // The root ends with "_", so suffixes appended later follow it directly.
-            Moteur.ChaineRacineNomFichier = Moteur.ChaineNoFiness + "_" + Moteur.NumTirage + "_" ;
+            Moteur.ChaineRacineNomFichier = Moteur.ChaineNoFiness + "_P" + Moteur.ChaineNumPeriode.PadLeft(2, '0') + "_" ;
 
             string strDate = DateHeure.RenvoiChaine();
 
             string strSauvegardesEntrantes = Moteur.ChaineRacineNomFichier + strDate + "_";
 
-            nomArchiveIn = strSauvegardesEntrantes + "sauvegarde_detail_in.zip";
-            nomArchiveOut = strSauvegardesEntrantes + "sauvegarde_detail_out.zip";
+            nomArchiveIn = strSauvegardesEntrantes + "ISatis-Sauvegarde_detail_in.zip";
+            nomArchiveOut = strSauvegardesEntrantes + "ISatis-Sauvegarde_detail_out.zip";
 
         }
 
@@ -120,11 +127,11 @@ using System.Runtime.CompilerServices;
             File.Copy(Moteur.FicPatientsEtab, repSauvIn, true);
 
             // copier le fichier de log import
-            string repSauvInLog = Rep.SauvIn + Moteur.ChaineRacineNomFichier + "importPatients_Log.csv";
+            string repSauvInLog = Rep.SauvIn + "\\" + Moteur.ChaineRacineNomFichier + "importPatients_Log.csv";
             File.Copy(Moteur.FicPatientsEtabImportLog , repSauvInLog, true);
 
             // copier le fichier de log import des erreurs s'il a été généré
-            string repSauvInLogErr = Rep.SauvIn + Moteur.ChaineRacineNomFichier + "importPatients_Log_err.csv";
+            string repSauvInLogErr = Rep.SauvIn + "\\" + Moteur.ChaineRacineNomFichier + "importPatients_Log_err.csv";
             // The error log exists only if the import produced errors, so it is copied only when
             // present.
             if (File.Exists(Moteur.FicPatientsEtabImportErr))
@@ -141,13 +148,18 @@ using System.Runtime.CompilerServices;
             string repSauvOut = Rep.SauvOut + "\\" + "PatientsInstSondage.txt";
             File.Copy(Moteur.FicPatientsInstSondage , repSauvOut, true);
 
+            // The exported patients as the base holds them, which ProcessSurveyFile keeps as .csv.
+            if ( !ExportSqliteFile() ) { return false; }
+
             // Runs after the raw survey file is copied and before the database copy; a false
             // result skips the database copy.
             if ( !ProcessSurveyFile() ) { return false; }
 
-            // copier la base de données
-            string repSauvOutbd = Rep.SauvOut + Moteur.ChaineRacineNomFichier + "_iSatisf.sqlite";
-            File.Copy(Rep.Bd + "\\" + "iSatisf.sqlite", repSauvOutbd, true);
+            // copier la base de données, dans le dossier FINESS_Pnn que la restauration du
+            // multi-FINESS relit
+            string repSauvOutbd = Rep.SauvOut + "\\" + Moteur.ChaineRacineNomFichier.TrimEnd('_');
+            Directory.CreateDirectory(repSauvOutbd);
+            File.Copy(paramSQLite.baseSQLite, repSauvOutbd + "\\" + Quatevia.Pmsi.Commun.Constantes.DbaseSqlite, true);
 
             return true;
 
@@ -165,23 +177,58 @@ using System.Runtime.CompilerServices;
             // quietly.
             if (!ConvertSurveyFormat()) { return false; }
         
-            if (!FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondageFmtStrict, Rep.SauvOut))
+            if (!FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondageFmtStrict, Rep.SauvOut + "\\"))
                 {
                 return false;
                 }
 
             // Copier et renommer le fichier
-            File.Copy(Rep.SauvOut + Moteur.ChaineRacineNomFichier + "sqliteExport.txt", Rep.SauvOut + Moteur.ChaineRacineNomFichier + "sqliteExport.csv", true);
+            File.Copy(Rep.SauvOut + "\\" + Moteur.ChaineRacineNomFichier + "sqliteExport.txt", Rep.SauvOut + "\\" + Moteur.ChaineRacineNomFichier + "sqliteExport.csv", true);
 
             // Il faut supprimer le fichier sqliteExport.txt
-            File.Delete(Rep.SauvOut + Moteur.ChaineRacineNomFichier + "sqliteExport.txt");
+            File.Delete(Rep.SauvOut + "\\" + Moteur.ChaineRacineNomFichier + "sqliteExport.txt");
          
-            if (!FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondage ,Rep.SauvOut))
+            if (!FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondage ,Rep.SauvOut + "\\"))
                 {
                 return false;
                 }
 
             return true;
+        }
+
+        /// <summary>
+        /// Writes the exported patients, as the base holds them, to root + "sqliteExport.txt" in
+        /// SauvOut: a header of the column names, then one ';'-separated line a patient.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool ExportSqliteFile()
+        {
+            try
+            {
+                using (SQLiteConnection cnx = new SQLiteConnection("Data Source=" + paramSQLite.baseSQLite + ";Version=3;"))
+                using (StreamWriter sortie = new StreamWriter(Rep.SauvOut + "\\" + Moteur.ChaineRacineNomFichier + "sqliteExport.txt", false, Encoding.UTF8))
+                {
+                    cnx.Open();
+                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM PATIENTS_IMPORTES WHERE EXPORT = 1 ORDER BY NUM", cnx))
+                    using (SQLiteDataReader lecteur = cmd.ExecuteReader())
+                    {
+                        string[] valeurs = new string[lecteur.FieldCount];
+                        for (int i = 0; i < lecteur.FieldCount; i++) { valeurs[i] = lecteur.GetName(i); }
+                        sortie.WriteLine(string.Join(";", valeurs));
+                        while (lecteur.Read())
+                        {
+                            for (int i = 0; i < lecteur.FieldCount; i++) { valeurs[i] = lecteur[i].ToString(); }
+                            sortie.WriteLine(string.Join(";", valeurs));
+                        }
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("Un ECHEC est survenu !{0} Cause probable: {1}", System.Environment.NewLine, ex.Message), "Attention", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
         }
 
         /// <summary>

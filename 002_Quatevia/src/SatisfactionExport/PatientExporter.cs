@@ -14,8 +14,8 @@ namespace SatisfactionExport {
     internal class PatientExporter {
 
         /// <summary>
-        /// Exports the selected patients to the .dat file. On success, NumTirage holds the next
-        /// draw number.
+        /// Exports the selected patients to the .dat file, named with the next draw number, which
+        /// NumTirage then holds.
         /// </summary>
         public static Boolean ExportPatients()
         {
@@ -44,7 +44,32 @@ namespace SatisfactionExport {
                 // PrepareExportData opens its own connection and fills ListPatientsAExporter,
                 // which the query below relies on.
                 if (!PrepareExportData()) { return false; }
-                Moteur.FicPatientsInstSondage = Rep.Exporter + Moteur.ChaineRacineNomFichier + ".dat";
+                string sSQL = "SELECT RafraichissementInd FROM Parametres";
+
+                commande.CommandText = sSQL;
+                lecteur = commande.ExecuteReader();
+                if (lecteur.Read())
+                {
+                    if (lecteur[0].ToString() != string.Empty)
+                    {
+                        // Next draw number, padded to two digits: a stored 4 gives "05". A missing
+                        // or empty value gives "01".
+                        Moteur.NumTirage = (Convert.ToInt32(lecteur[0]) + 1).ToString().PadLeft(2, '0');
+                    }
+                    else
+                    {
+                        Moteur.NumTirage = "01";
+                    }
+                }
+                else
+                {
+                    Moteur.NumTirage = "01";
+                }
+                lecteur.Close();
+                // The draw number is known before the file is named, so the name and the
+                // signature header carry the same draw.
+                Moteur.ChaineRacineNomFichier = Moteur.ChaineNoFiness + "_" + Moteur.NumTirage + "_FichierPatientsEtabChiffre";
+                Moteur.FicPatientsInstSondage = Rep.Exporter + @"\" + Moteur.ChaineRacineNomFichier + ".dat";
                 if (System.IO.File.Exists(Moteur.FicPatientsInstSondage))
                 {
                     System.IO.File.Delete(Moteur.FicPatientsInstSondage);
@@ -58,7 +83,6 @@ namespace SatisfactionExport {
                 // trailing comma exist here.
                 NoPatExp = NoPatExp.Substring(0, NoPatExp.Length - 1);//on vire la dernière virgule
 
-                string sSQL;
                 sSQL = "SELECT InfosPatients.NoAdminSej, Sexe, Age, DateNaissance, DateEntree, DateSortie, NoUF, NoUH, ";
                 // The numbers come from integers, so only digits and commas go into the IN list.
                 sSQL = sSQL + "TelPortable, TelFixe, NomCarteVille, Champ1, Champ2, Champ3, Champ4, Champ5, Champ6, Champ7, Champ8 FROM InfosPatients WHERE NoAdminSej IN (" + NoPatExp + ");";
@@ -103,27 +127,6 @@ namespace SatisfactionExport {
                     Moteur.EntierNbPatFicExport++;
                 }
                 lecteur.Close();
-                sSQL = "SELECT RafraichissementInd FROM Parametres";
-
-                commande.CommandText = sSQL;
-                lecteur = commande.ExecuteReader();
-                if (lecteur.Read())
-                {
-                    if (lecteur[0].ToString() != string.Empty)
-                    {
-                        // Next draw number, padded to two digits: a stored 4 gives "05". A missing
-                        // or empty value gives "01".
-                        Moteur.NumTirage = (Convert.ToInt32(lecteur[0]) + 1).ToString().PadLeft(2, '0');
-                    }
-                    else
-                    {
-                        Moteur.NumTirage = "01";
-                    }
-                }
-                else
-                {
-                    Moteur.NumTirage = "01";
-                }
                 return true;
             }
             catch (Exception exc)

@@ -177,9 +177,10 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 				i = new SQLiteConnection(p);
 				i.Open();
 				o = i.CreateCommand();
-				// The update has no WHERE clause, so every row of PARAMETRES gets this value.
+				// The update has no WHERE clause, so every row of PARAMETRES gets this value: the
+				// period after the one just exported, the last period staying the last.
 				o.CommandText = "UPDATE PARAMETRES SET VAL=@val";
-				o.Parameters.AddWithValue("@val", Moteur.ChaineNumPeriode);
+				o.Parameters.AddWithValue("@val", Math.Min(int.Parse(Moteur.ChaineNumPeriode) + 1, 4).ToString());
 				o.ExecuteNonQuery();
 				return true;
 			}

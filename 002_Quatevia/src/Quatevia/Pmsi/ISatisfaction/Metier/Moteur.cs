@@ -570,17 +570,17 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
                 return false;
             }
 
-            // On vérifie si l'on vient de traiter la période affichée par défaut
+            // On vérifie si l'on vient de traiter la dernière période
             // Si ce n'est pas le cas, on met à jour le label à l'écran
-            // Sinon on autorise l'accés à l'export des patients
-            if (ChaineNumPeriode != "P0")
+            // Sinon on marque l'export de la dernière période comme fait
+            if (ChaineNumPeriode != "4")
             {
                 // On recalcule la période en cours puisque l'on a changé les ChaineNumPeriode et EntierNumPeriode
                 GestionPeriodes.PeriodeEnCours();
             }
             else
             {
-                // Si l'on est en période P0, on autorise l'export
+                // Après la dernière période, l'export est fait
                 BoolExport = true;
             }
 

@@ -36,7 +36,8 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 					nomfic = fic;
 					if ((nomfic.Contains("ISatis-S")))
 					{
-						ListeFichiers.Add(fic);
+						// Named as Windows names it, folder and file joined by a backslash.
+						ListeFichiers.Add(Rep.Sauvegarde + "\\" + Path.GetFileName(fic));
 					}
 				}
 				// Sorting groups files of the same kind next to each other, so each kind can be
@@ -52,7 +53,6 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 					{
 						fichierProbable = fic;
 						nomfichiersauv2 = fic.Substring(0, lgfic);
-						nomfichiersauv2 = "";
 					}
 					else
 					{

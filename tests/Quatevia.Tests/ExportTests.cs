@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
+using Quatevia.Pmsi.ISatisfaction.Metier;
+using Quatevia.Pmsi.ISatisfaction.UI;
+using Xunit;
+
+namespace Quatevia.Tests
+{
+    /// <summary>The export of the ticked patients (Moteur.GenererFicInstSondage's steps).</summary>
+    [Collection("Program")]
+    public class ExportTests
+    {
+        /// <summary>
+        /// The export's steps in Moteur.GenererFicInstSondage's order. PatientExport and
+        /// StatusLogWriter open the base with hidden connection strings and stop there, so the
+        /// steps after them are called here.
+        /// </summary>
+        internal static void Exporter()
+        {
+            Assert.True(GestionPeriodes.PeriodeEnCours());
+            Assert.True(ImportValidation.ImportPrerequisiteChecker.CheckImportPrerequisites());
+            Assert.True(DatabasePassword.DatabasePasswordChecker.CheckDatabasePassword());
+            Assert.True(SatisfactionExport.PatientExporter.ExportPatients());
+            Assert.True(SurveyFileSigning.SurveyFileSigner.AppendSignatureToFile());
+            Assert.True(FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondage, Moteur.DossFicInstitut));
+            Assert.True(GestionPeriodes.ChangerPeriode());
+            Assert.True(SatisfactionBackup.FinalCheckInstance.MajPatientsExportes());
+            GestionPeriodes.PeriodeEnCours();
+        }
+
+        /// <summary>Imports three patients, ticks the first two, and gives all three a questionnaire.</summary>
+        internal static List<long> Preparer(string dossier)
+        {
+            ImportTests.Importer(dossier, ImportTests.Ligne("DUPONT", "IPP1"), ImportTests.Ligne("MARTIN", "IPP2"), ImportTests.Ligne("PETIT", "IPP3"));
+            List<long> nums = new List<long>();
+            foreach (string ipp in new[] { "IPP1", "IPP2", "IPP3" })
+            {
+                long num = (long)ImportTests.Scalaire("SELECT NUM FROM PATIENTS_IMPORTES WHERE NO_IPP = '" + ipp + "'");
+                nums.Add(num);
+                ImportTests.Scalaire("INSERT INTO Questionnaires (NoAdminSej, NUM_ADMISSION, EligibleInd, familyname) VALUES (" + num + ", 'A-" + ipp + "', 1, 'X')");
+                ImportTests.Scalaire("INSERT INTO InfosPatients (NoAdminSej, Sexe, DateNaissance, DateEntree, DateSortie, NoUF, NoUH, TelPortable, TelFixe, NomCarteVille, "
+                    + "Champ1, Champ2, Champ3, Champ4, Champ5, Champ6, Champ7, Champ8) VALUES (" + num
+                    + ", '1', '01011980', '01022026', '05022026', '2203', 'UH1', '0607080910', '0102030405', 'Paris', 'c1', 'c2', 'c3', 'c4', 'c5', 'c6', 'c7', 'c8')");
+            }
+            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 0 WHERE num IN (" + nums[0] + ", " + nums[1] + ")");
+            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 2 WHERE num = " + nums[2]);
+            Assert.True(Moteur.RenseignerMotDePasse("secret"));
+            Moteur.DossFicInstitut = Path.Combine(dossier, "envoi") + "\\";
+            Directory.CreateDirectory(Path.Combine(dossier, "envoi"));
+            return nums;
+        }
+
+        [Fact]
+        public void TickedPatientsAreExportedSignedZippedMarkedAndSaved()
+        {
+            string dossier = Program.Install();
+            using (frmIsatisf fenetre = new frmIsatisf())
+            {
+                fenetre.Show();
+                List<long> nums = Preparer(dossier);
+                Exporter();
+
+                // The .dat file: the signed header, then the two ticked patients in the code's field order.
+                string[] lignes = File.ReadAllLines(Moteur.FicPatientsInstSondage);
+                Assert.EndsWith(Path.DirectorySeparatorChar + ImportTests.Finess + "_01_FichierPatientsEtabChiffre.dat", Moteur.FicPatientsInstSondage.Replace('\\', Path.DirectorySeparatorChar));
+                string entete = ImportTests.Finess + "0002" + "2014" + "01" + Moteur.ChaineSignatureApplication;
+                using (MD5 md5 = MD5.Create())
+                {
+                    Assert.Equal(entete + Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(entete + "ISatisfaction"))), lignes[0]);
+                }
+                int age = DateTime.Now.Year - 1980;
+                Assert.Equal(nums.Take(2).Select(n => n + ";1;01011980;01022026;05022026;2203;" + age + ";UH1;0607080910;0102030405;Paris;c1;c2;c3;c4;c5;c6;c7;c8;4"),
+                    lignes.Skip(1).OrderBy(l => l));
+
+                // The zip in the chosen folder opens with the stored password and holds the file.
+                string zip = Path.Combine(dossier, "envoi", ImportTests.Finess + "_01_FichierPatientsEtabChiffre.zip");
+                using (ZipFile archive = new ZipFile(zip) { Password = "secret" })
+                using (StreamReader lecteur = new StreamReader(archive.GetInputStream(archive.GetEntry(ImportTests.Finess + "_01_FichierPatientsEtabChiffre.dat"))))
+                {
+                    Assert.Equal(File.ReadAllText(Moteur.FicPatientsInstSondage), lecteur.ReadToEnd());
+                }
+
+                // Exported, counted in the quota; the period and the draw move on.
+                Assert.Equal(2L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES WHERE EXPORT = 1 AND NUM IN (" + nums[0] + ", " + nums[1] + ")"));
+                Assert.True(ExportLimits.ExportLimitChecker.CheckExportLimits());
+                Assert.Equal(2, Moteur.EntierNbPatExportes);
+                Assert.Equal("2", Moteur.ChaineNumPeriode);
+                Assert.Equal(1L, ImportTests.Scalaire("SELECT RafraichissementInd FROM PARAMETRES"));
+
+                // The two backup archives, listed by the multi-FINESS window; the newer holds the base.
+                string[] sauvegardes = Directory.GetFiles(Rep.Sauvegarde.Replace('\\', Path.DirectorySeparatorChar)).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+                Assert.Equal(2, sauvegardes.Length);
+                Assert.Matches("^" + ImportTests.Finess + "_P01_[0-9]{14}_ISatis-Sauvegarde_detail_in.zip$", sauvegardes[0]);
+                Assert.EndsWith("_out.zip", sauvegardes[1]);
+                List<string> listees = new List<string>();
+                Assert.True(OutilsFiness.RecupSauvegardes(listees));
+                Assert.EndsWith(sauvegardes[1], listees.Single());
+                using (ZipFile archive = new ZipFile(Path.Combine(Rep.Sauvegarde.Replace('\\', Path.DirectorySeparatorChar), sauvegardes[1])))
+                {
+                    Assert.NotNull(archive.GetEntry(ImportTests.Finess + "_P01/ISatisfaction.s3db"));
+                }
+                fenetre.Close();
+            }
+        }
+    }
+}
