@@ -16,17 +16,17 @@ namespace Quatevia.Tests
     public class ExportTests
     {
         /// <summary>
-        /// The export's steps in Moteur.GenererFicInstSondage's order. PatientExport and
-        /// StatusLogWriter open the base with hidden connection strings and stop there, so the
-        /// steps after them are called here.
+        /// Runs Moteur.GenererFicInstSondage. It stops at PatientExport, which opens the base with
+        /// a hidden connection string, and so does StatusLogWriter after it: the steps after
+        /// those are called here.
         /// </summary>
         internal static void Exporter()
         {
-            Assert.True(GestionPeriodes.PeriodeEnCours());
-            Assert.True(ImportValidation.ImportPrerequisiteChecker.CheckImportPrerequisites());
-            Assert.True(DatabasePassword.DatabasePasswordChecker.CheckDatabasePassword());
-            Assert.True(SatisfactionExport.PatientExporter.ExportPatients());
-            Assert.True(SurveyFileSigning.SurveyFileSigner.AppendSignatureToFile());
+            bool fait = true;
+            List<string> messages = Dialogs.Answer(() => fait = Moteur.GenererFicInstSondage());
+            Assert.False(fait);
+            Assert.StartsWith("ISatisfaction - ExportPatients|Une erreur s'est produite lors de la mise à jour de la date du dernier export", messages.Single());
+
             Assert.True(FolderArchiving.FolderZipper.ZipFileWithPassword(Moteur.FicPatientsInstSondage, Moteur.DossFicInstitut));
             Assert.True(GestionPeriodes.ChangerPeriode());
             Assert.True(SatisfactionBackup.FinalCheckInstance.MajPatientsExportes());
