@@ -54,11 +54,6 @@ namespace Quatevia.Tests
             }
         }
 
-        private static T Champ<T>(frmIsatisf fenetre, string nom)
-        {
-            return (T)typeof(frmIsatisf).GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fenetre);
-        }
-
         [Fact]
         public void GoodLinesReachTheGridFaultyOnesTheErrorFileAndTicksAreSaved()
         {
@@ -84,7 +79,7 @@ namespace Quatevia.Tests
                 Assert.Equal(new[] { "3;Le nombre de colonnes de la ligne est incorrect", "4;#non valorisé;#non valorisé;" }, erreurs);
                 Assert.Contains("Le nombre de lignes lues est : 5", File.ReadAllText(Moteur.FicPatientsEtabImportLog, Encoding.Default));
 
-                DataGridView grille = Champ<DataGridView>(fenetre, "grdNumFiness");
+                DataGridView grille = Dialogs.Field<DataGridView>(fenetre, "grdNumFiness");
                 grille.Rows[0].Cells[0].Value = true;
                 grille.Rows[1].Cells[0].Value = false;
                 int coche = System.Convert.ToInt32(grille.Rows[0].Cells["Num"].Value);

@@ -25,6 +25,7 @@ namespace Quatevia.Tests
             string dossier = Path.Combine(Path.GetTempPath(), "isatis-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dossier);
             Rep.Demarrage = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
+            Rep.Doc = Rep.Demarrage + "\\doc";
 
             Fic.fichierCfgISatisfaction = Path.Combine(dossier, "ISatisfaction.ini");
             string signature = Quatevia.ControlIntegrite.ControlIntegrite.CalculVersion(new[] {

@@ -106,7 +106,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
             // 
             // DteDernSauv
             // 
-            this.DteDernSauv.DataPropertyName = "DateDernSauv";
+            this.DteDernSauv.DataPropertyName = "Date";
             this.DteDernSauv.HeaderText = "Dern. Sauvegarde";
             this.DteDernSauv.Name = "DteDernSauv";
             this.DteDernSauv.ReadOnly = true;
@@ -342,7 +342,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
                             File.Delete(Rep.Bd + @"\" + Constantes.DbaseSqlite);
                             //wks : répertoire de travail complet
                             //noFiness9 = nom du sous dossier
-                            File.Copy(Rep.Wks + noFiness9 + @"\" + Constantes.DbaseSqlite, Rep.Bd + @"\" + Constantes.DbaseSqlite);
+                            File.Copy(Rep.Wks + @"\" + noFiness9 + @"\" + Constantes.DbaseSqlite, Rep.Bd + @"\" + Constantes.DbaseSqlite);
 
                             //Il faut modifier le dernier No Finess, du fichier .ini pour mettre à jour dans l'appli.
                             Moteur.ChaineNoFiness = finessAppData;

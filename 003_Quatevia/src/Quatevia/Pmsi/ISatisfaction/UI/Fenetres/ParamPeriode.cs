@@ -114,8 +114,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
                     "Périodes", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
-            // Reloads the current period, whose colours the main window shows on return.
+            // Reloads the current period and colours the main window's period labels with it.
             GestionPeriodes.PeriodeEnCours();
+            GestionPeriodes.GestionCouleursPeriodes();
             DialogResult = DialogResult.OK;
             Close();
         }

@@ -222,8 +222,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
 					}
 					if (j < count - 1)
 					{
-						// Data cells are separated by the current culture's list separator.
-						streamWriter.Write(CultureInfo.CurrentCulture.TextInfo.ListSeparator);
+						// Data cells are separated by ';', as the header is.
+						streamWriter.Write(";");
 					}
 				}
 				streamWriter.Write(streamWriter.NewLine);
