@@ -275,7 +275,7 @@ namespace Quatevia.ePOP3
 		{
 			if (_nd != null)
 			{
-				if (_nd.State != NetworkState.Closed)
+				if (_nd.State != NetworkListenerState.Closed)
 					_nd.Close();
 				_nd = null;
 			}

@@ -24,6 +24,8 @@ namespace Quatevia.ePOP3 {
         private string _fileName;
         private bool _encryptTransmission;
         private RSA _rsa;
+        // The key that encrypts the passwords in the file, generated for this program.
+        private const string PasswordCryptographyKey = "<RSAKeyValue><Modulus>ukewyiDXw1hte3rbAjM8PcfALrkDxwAfMUXsMuDtHL+W24VJxiYjZviS0mLSJhmxtRl3yNYq/5J1Wzo+TBnWo7HtwS7QsnwmYj/l/fIJ/CAldm2qdlApZUW2ZmGVfNNiFxOuZY/vlvxz+Pu78DfWlCZdt43YBO19jrdyu+rWlScZ/tsDb7+ijPKOLDYnmDgEidZlNQ40Xaqem7IiO6Gmp6y8yWc9UXPVQU97tLuUfN/CnwexEfZ7Xj3CbLoizxxsJ2mOtm4H/marIE6ZHkDHZZekwglp1/14PzAQwzXuFZ7iheh34EvN7J7tS7cYoh4FYnWxaFQiYcvwMltZEUwFTQ==</Modulus><Exponent>AQAB</Exponent><P>5/ARr+B/MonoJq1+kfouThBx8excvtUpUjTz05W6vI68pNrG8dykJVoXijYXnwDL8VvqeInCcCeMYNutdLFUs6J6Fd/W9iWVDWZxC+v2qjFKIMBgG23yObL8poSYyukuoDgsnLxVhxBjIAStwuTavcPCmwZEiIfJb9TbZvskJcM=</P><Q>zZsEtwh97Ap2+P3t8T5m41/F8e6Bu+q8ECnJM5sLrg7eIUNR9A1tZUJGI1YTVL9IDIVjNHmL+4uq/VSzn6dmqEPV+jeumx81GSadpAEEj+eDWs0EekLE53Ga2jWIJ6/rg/9WN/hEVOl5u7rrMZDJwuqN/M9O6eNXXLuXbqH8p68=</Q><DP>goxF6FDcR34IBX0x+Mhwt8/Z0unPajpg/7x+YWGtseRFmiTqRciDO+LxzQGVWhIAuOGboC0qHCamhP4hK8WEf3e8cAOF4xZURy6aArPWKwWDS9v8PHQuGvv76V5JAi0t6VC1C6OWIGfA44y+oSxfUuCU8N0eRhrn7uJIfDZvqjE=</DP><DQ>vzsOgJqyXAdDrsSnObk7gwGCH0ohekGSV0o2K/xqOaL0cWWm5OJUPFkO2TDm2+zpO1QY+CaQzw6Ro/vS8YyGi7xEWezORtMY1OK4vmB/+MRwxNRo9LoDX+ynBYvCrn8OA4BKldYg4AUjxzrMJBaxwcvc8iVzFVDw4XxNFYYuc1s=</DQ><InverseQ>G1cLuBq0KIQXld3SacMit/TdUxFTcnQEA83LDid0c8p6HMw2ltp0LSEC8T+fwDurYmCuyYGRmP1+lmkkMeh4E3u0+YcBz/f4Nb3UoX6x64cYTo59ElZpgA7KrMekpzrcF17VGpxKZAfqYJk4ltshfStHvnkhsPhHBBAtk4jZZsg=</InverseQ><D>AonJieeKqRnCXCVfaJdEId9f6gMRXxvMUQKP5l2UPYkKyDD3wWBxqQyIC5/XFzfQaRRQwobQjSz0tmqDwMu1VgOtpq05oMT6TOpr+tracfoKKKPz56rN9ZhOlPSNceb7di8JeE7Ox/LmraTYebx5Cwm+yyp+oAqQZGpxgMgBZoTc6orqSxfJbpCrt8uHltoEIFw9jPoLgG/Yk0gPt0Une0elYc4ueLUpKTg2Q+08k3X/V0p6layKkh0DLqNUBB7sdsafKBEo1Pyh/dOoHMjC1SIID7STQ3m85BriE42ao6a3ZSATahwBnPox/QPIIGcDfOTohUxk2WqZkLI3YFTabQ==</D></RSAKeyValue>";
 
         /// <summary>
         /// Loads from the given path when that file exists; otherwise the defaults set here stay in
@@ -45,7 +47,7 @@ namespace Quatevia.ePOP3 {
             _tempPath = String.Empty;
             // The same key must be used for saving and loading, or stored passwords will not
             // decrypt.
-            _rsa = new RSA("<RSA_KEY>");
+            _rsa = new RSA(PasswordCryptographyKey);
             
             this._fileName = _fileName;
             if (File.Exists(this._fileName)) {
@@ -68,7 +70,7 @@ namespace Quatevia.ePOP3 {
             _fileName = String.Empty;
             _epmsiURL = String.Empty;
             _tempPath = String.Empty;
-            _rsa = new RSA("<RSA_KEY>");
+            _rsa = new RSA(PasswordCryptographyKey);
 
             // Built with a backslash literal, so the path is only valid on Windows.
             _fileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\ePOP3\Config.xml";

@@ -27,3 +27,25 @@ namespace MessageCatalog
         }
     }
 }
+
+namespace Quatevia.ePOP3.Tools
+{
+    public static class StringTable
+    {
+        public static string Get(int id)
+        {
+            return "StringTable#" + id;
+        }
+    }
+}
+
+namespace Quatevia.ePOP3.Langue.Collections
+{
+    public static class IPMessage
+    {
+        public static string I(int id)
+        {
+            return "IPMessage#" + id;
+        }
+    }
+}

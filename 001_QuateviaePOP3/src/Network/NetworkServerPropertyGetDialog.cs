@@ -19,5 +19,18 @@ namespace Quatevia.ePOP3.Network
         }
  
         #endregion
+
+        /// <summary>
+        /// The header names the property; the dialog ends with its value.
+        /// </summary>
+        protected override void OnReceive(NetworkMessage _message)
+        {
+            NetworkMessagePropertyHeader header = _message as NetworkMessagePropertyHeader;
+            if (header == null)
+            {
+                base.OnReceive(_message);
+            }
+            End(ServerDispatcher.CallPropertyGet(ConnectionId, header.ObjectId, header).Value, true);
+        }
     }
 }

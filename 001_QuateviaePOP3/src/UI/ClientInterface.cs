@@ -9,6 +9,7 @@ using System.IO;
 
 using Quatevia.ePOP3;
 using Quatevia.ePOP3.Network;
+using Quatevia.ePOP3.Api;
 
 
 namespace Quatevia.ePOP3.UI
@@ -696,7 +697,7 @@ namespace Quatevia.ePOP3.UI
 			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
 			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
 			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle3 = new System.Windows.Forms.DataGridViewCellStyle();
-			Quatevia.ePOP3.UI.EPOPClientConfiguration epopClientConfiguration1 = new Quatevia.ePOP3.UI.EPOPClientConfiguration();
+			Quatevia.ePOP3.EPOPClientConfiguration epopClientConfiguration1 = new Quatevia.ePOP3.EPOPClientConfiguration();
 			this.label5 = new System.Windows.Forms.Label();
 			this.connectionButton = new System.Windows.Forms.Button();
 			this.saveConnectionButton = new System.Windows.Forms.Button();

@@ -1,6 +1,0 @@
-namespace Quatevia.ePOP3.UI
-{
-	public partial class ConfigurationInterface
-	{
-	}
-}
