@@ -521,8 +521,8 @@ namespace Quatevia.ePOP3
 				if (file.SignatureFichier != ControlIntegrite.ControlIntegrite.CalculHashFile(file.FilePath))
 					throw new BasketException("Le fichier " + file.FilePath + " car il a été modifié depuis l'ajout au panier !");
 			}
-			// The check compares against the assembly file path itself, not its directory.
-			if (_basketPath.StartsWith(Assembly.GetAssembly(typeof(Basket)).Location.TrimEnd('\\')))
+			// The check compares against the assembly's directory.
+			if (_basketPath.StartsWith(Path.GetDirectoryName(Assembly.GetAssembly(typeof(Basket)).Location)))
 				throw new BasketException("Le panier ne peut exporter ses fichiers dans un de ses répertoires de travail !");
 			try
 			{

@@ -72,8 +72,8 @@ namespace Quatevia.ePOP3 {
             _tempPath = String.Empty;
             _rsa = new RSA(PasswordCryptographyKey);
 
-            // Built with a backslash literal, so the path is only valid on Windows.
-            _fileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\ePOP3\Config.xml";
+            // Joined with the system's separator, so SaveToFile finds the ePOP3 folder to create.
+            _fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ePOP3", "Config.xml");
             if (File.Exists(_fileName)) {
                 LoadFromFile();
             }

@@ -668,11 +668,9 @@ namespace Quatevia.ePOP3
                     // A single part is marked with the number 99 rather than 0, which sets it
                     // apart from the first part of a split send.
                     m_sNumeroArchive = "99";
-                    genereDesc(m_sFileDesc, m_sFileManifesteDesc);
-                    // m_sDatafileName is assigned after genereDesc has already run, so the
-                    // single-part descriptor carries the value read from the panier archive, not
-                    // sFileArchivePanier.
+                    // The descriptor names the panier archive as its data file.
                     m_sDatafileName = sFileArchivePanier;
+                    genereDesc(m_sFileDesc, m_sFileManifesteDesc);
 
                     azpEnvoi.EmptyLOF();
                     azpEnvoi.AddFileToZip(m_sFileManifesteArchive);

@@ -118,9 +118,10 @@ namespace Quatevia.ePOP3.Network
         private readonly string path;
         private readonly StringBuilder pending = new StringBuilder();
 
+        /// <summary>The journal's file; a path written with '\\' as on Windows is taken with this system's separator.</summary>
         public NetworkEventLog(string _path)
         {
-            path = _path;
+            path = _path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public string Path { get { return path; } }
@@ -137,6 +138,7 @@ namespace Quatevia.ePOP3.Network
         {
             lock (pending)
             {
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
                 File.AppendAllText(path, pending.ToString(), Encoding.UTF8);
                 pending.Length = 0;
             }

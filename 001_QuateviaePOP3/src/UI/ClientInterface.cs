@@ -402,28 +402,28 @@ namespace Quatevia.ePOP3.UI
 						if (basketDataGridVw.Columns.Count == 0)
 						{
 							DataGridViewTextBoxColumn idField = new DataGridViewTextBoxColumn();
-							idField.DataPropertyName = "id";
+							idField.DataPropertyName = "FILEID";
 							idField.HeaderText = "id";
 							idField.ReadOnly = true;
 							idField.Width = 100;
 							basketDataGridVw.Columns.Add(idField);
 
 							DataGridViewTextBoxColumn prefixField = new DataGridViewTextBoxColumn();
-							prefixField.DataPropertyName = "prefix";
+							prefixField.DataPropertyName = "Finess";
 							prefixField.HeaderText = "prefix";
 							prefixField.ReadOnly = true;
 							prefixField.Width = 70;
 							basketDataGridVw.Columns.Add(prefixField);
 
 							DataGridViewTextBoxColumn contextField = new DataGridViewTextBoxColumn();
-							contextField.DataPropertyName = "context";
+							contextField.DataPropertyName = "HorodatageAffichage";
 							contextField.HeaderText = "contexte";
 							contextField.ReadOnly = true;
 							contextField.Width = 45;
 							basketDataGridVw.Columns.Add(contextField);
 
 							DataGridViewTextBoxColumn filePathField = new DataGridViewTextBoxColumn();
-							filePathField.DataPropertyName = "filePath";
+							filePathField.DataPropertyName = "FILE";
 							filePathField.HeaderText = "filePath";
 							filePathField.ReadOnly = true;
 							filePathField.Width = 165;
@@ -454,7 +454,7 @@ namespace Quatevia.ePOP3.UI
 							if (dt != null && basketDataGridVw.CurrentRow != null 
 								&& basketDataGridVw.CurrentRow.Index >= 0 && basketDataGridVw.CurrentRow.Index < dt.Rows.Count)
 							{
-								return int.Parse(dt.Rows[basketDataGridVw.CurrentRow.Index]["id"].ToString());
+								return int.Parse(dt.Rows[basketDataGridVw.CurrentRow.Index]["FILEID"].ToString());
 							}
 						}
 
