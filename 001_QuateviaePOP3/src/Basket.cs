@@ -589,25 +589,7 @@ namespace Quatevia.ePOP3
 				if (Testcancel()) return false;
 				try
 				{
-					Transmitter.Clear();
-					Transmitter.Add("EpmsiLogin", _currentEpmsiLogin);
-					if (Testcancel()) return false;
-					Transmitter.Add("EpmsiPassword", _currentEpmsiPassword);
-					if (Testcancel()) return false;
-					Transmitter.Add("IntegratorChampPMSI", bfd.ChampPMSI);
-					if (Testcancel()) return false;
-					Transmitter.Add("ArchiveYear", bfd.Annee);
-					if (Testcancel()) return false;
-					Transmitter.Add("ArchivePeriod", bfd.Periode);
-					if (Testcancel()) return false;
-					Transmitter.Add("exchangeFileType", bfd.ApplicationCible);
-					if (Testcancel()) return false;
-					Transmitter.Add("ArchiveType", bfd.TypeArchive);
-					if (Testcancel()) return false;
-					Transmitter.Add("ExchangeFileStatus", bfd.Statut);
-					if (Testcancel()) return false;
-					Transmitter.Add("ArchivePatientFinessNumber", bfd.Finess);
-					if (Testcancel()) return false;
+					if (!AddArchiveFields(bfd)) return false;
 					//un tour à vide pour dire à ePMSI que les variables sont à jour
 					string response = Transmitter.TransmitData(true);
 					// The reply is compared after trimming and upper-casing, so "ok " is accepted
@@ -636,11 +618,11 @@ namespace Quatevia.ePOP3
 							{
 								string[] n1 = Path.GetFileName(f1.Name).Split(new char[] { '.' });
 								string[] n2 = Path.GetFileName(f2.Name).Split(new char[] { '.' });
-								// The third-to-last dot-separated field of each name is the part
-								// number; a name without one throws and ends the transmission.
-								// Example: "x.2.a.b" sorts as part 2.
-								int v1 = int.Parse(n1[n1.Length - 3]);
-								int v2 = int.Parse(n2[n2.Length - 3]);
+								// The second-to-last dot-separated field of each name is the part
+								// number, as genereFichierePMSI names the parts: "APP.2026.3.1.pop"
+								// sorts as part 1.
+								int v1 = int.Parse(n1[n1.Length - 2]);
+								int v2 = int.Parse(n2[n2.Length - 2]);
 								return v1.CompareTo(v2);
 							});
 							// Used only for the "n/total" count in progress messages.
@@ -648,6 +630,9 @@ namespace Quatevia.ePOP3
 							foreach (FileInfo fileToTransmit in InfoVolet)
 							{
 								if (Testcancel()) return false;
+								// Each part's post carries the login and the archive's fields, and
+								// none of the previous part's.
+								if (!AddArchiveFields(bfd)) return false;
 								//on précise le fichier à transmettre pour la transaction en cours
 								Transmitter.Add("NomFichier", fileToTransmit);
 								if (Testcancel()) return false;
@@ -703,6 +688,34 @@ namespace Quatevia.ePOP3
 		/// Méthode interne testant si l'annulation de l'opération est requise
 		/// </summary>
 		/// <returns>Vrai si l'opération doit être annulée sinon Faux</returns>
+		/// <summary>
+		/// Starts a post to ePMSI with the login and the archive's fields; false when a cancel
+		/// comes in between.
+		/// </summary>
+		private bool AddArchiveFields(BasketFileDesc bfd)
+		{
+			Transmitter.Clear();
+			Transmitter.Add("EpmsiLogin", _currentEpmsiLogin);
+			if (Testcancel()) return false;
+			Transmitter.Add("EpmsiPassword", _currentEpmsiPassword);
+			if (Testcancel()) return false;
+			Transmitter.Add("IntegratorChampPMSI", bfd.ChampPMSI);
+			if (Testcancel()) return false;
+			Transmitter.Add("ArchiveYear", bfd.Annee);
+			if (Testcancel()) return false;
+			Transmitter.Add("ArchivePeriod", bfd.Periode);
+			if (Testcancel()) return false;
+			Transmitter.Add("exchangeFileType", bfd.ApplicationCible);
+			if (Testcancel()) return false;
+			Transmitter.Add("ArchiveType", bfd.TypeArchive);
+			if (Testcancel()) return false;
+			Transmitter.Add("ExchangeFileStatus", bfd.Statut);
+			if (Testcancel()) return false;
+			Transmitter.Add("ArchivePatientFinessNumber", bfd.Finess);
+			if (Testcancel()) return false;
+			return true;
+		}
+
 		private bool Testcancel()
 		{
 			if (CancelNeeded)

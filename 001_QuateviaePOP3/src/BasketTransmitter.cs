@@ -19,7 +19,7 @@ Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOp
 DefaultProxyPort ;proxyUser=BasketTransmitter.DefaultProxyUser;proxyPassword=DefaultProxyPassword;url=DefaultUrl;Cookies=new CookieContainer();InitParamList();}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 private void InitParamList(){(paramList)=
 new System.Collections.ArrayList();}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-private void InitBoundaryString(){Boundary=DateTime.Now.Ticks.ToString("X");BoundaryString="------------------------------"+Boundary;BoundaryFinString=BoundaryString+"------------------------------";}[
+private void InitBoundaryString(){Boundary=DateTime.Now.Ticks.ToString("X");BoundaryString="--"+Boundary;BoundaryFinString=BoundaryString+"--";}[
 System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public void Add(string name,string value)=>paramList.Add(new BasketTransmitterValue(name,value));[System.Runtime.CompilerServices.MethodImpl
 (System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]public void Add(string name,FileInfo fileinfo){HasAFile=true;paramList.Add(new BasketTransmitterValue(name,fileinfo));
@@ -51,7 +51,7 @@ Request.UserAgent="";if(HasAFile){InitBoundaryString();Request.ContentType="mult
 // are written without encoding in both modes.
 Request.ContentType="application/x-www-form-urlencoded";}refWriter=new StreamWriter(Request.GetRequestStream());IsFirstField=true;int
 e;BasketTransmitterValue o;for(e=0;e<(paramList).Count;e++){o=(BasketTransmitterValue) (paramList)[e];AddValueToBoundary(o);}
-// The closing line is the boundary with thirty dashes appended. The writer must be closed before
+// The closing line is the delimiter with two dashes appended. The writer must be closed before
 // GetResponse, since the request stream has to be finished first.
 if(HasAFile){refWriter.Write(BoundaryFinString+"\r\n");}refWriter.Flush();refWriter.Close();refWriter=null;HttpWebResponse
 t=(HttpWebResponse)(Request.GetResponse());foreach(Cookie ar in t.Cookies){Cookies.Add(ar);}{HttpWebResponse @as=t;{Stream bo

@@ -531,6 +531,8 @@ namespace Quatevia.ePOP3.UI
 						}
 					});
 
+					m_progressionForm = new ClientProgressionForm();
+					m_progressionForm.Show();
 					try
 					{
 						m_basket.Comments = commentaireTextBox.Text;
@@ -587,6 +589,7 @@ namespace Quatevia.ePOP3.UI
 						// warns about this batch.
 						m_basket.Disconnect();
 						m_needToSave = false;
+						m_progressionForm.Terminated = true;
 					}
 
 					// Rethrow the worker's exception on the calling UI thread so callers see the

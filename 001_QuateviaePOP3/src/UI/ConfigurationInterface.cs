@@ -484,7 +484,7 @@ namespace Quatevia.ePOP3.UI
             //Accès au WebService de transmission
             _epop_configuration.UseProxy = cbControlProxy.Checked;
             _epop_configuration.ProxyHost = txProxyAddress.Text;
-            _epop_configuration.ProxyPort = cbControlProxy.Checked ? int.Parse(txProxyPort.Text) : 0;
+            _epop_configuration.ProxyPort = cbControlProxy.Checked && int.TryParse(txProxyPort.Text, out _port) ? _port : 0;
             _epop_configuration.UseProxyAutentification = cbProxtAutentification.Checked;
             _epop_configuration.ProxyUser = txProxyUser.Text;
             _epop_configuration.ProxyPassword = txProxyPassword.Text;
