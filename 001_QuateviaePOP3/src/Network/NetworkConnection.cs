@@ -138,6 +138,8 @@ namespace Quatevia.ePOP3.Network
 		private string temporaryFilePath = string.Empty;
 		private FileStream temporaryFileStream;
 		private List<string> uploadedFiles = new List<string>();
+		// Bytes received that don't make a whole frame yet.
+		private readonly MemoryStream pendingReception = new MemoryStream();
 
 		internal static RSA rsaPublicKey = new RSA("<RSAKeyValue><Modulus>xzJZsfDidh7W450f8k3SgHRJcnkRegJzo2pFgL0ymW8iun1LO52R3BRA1kwn8R11rbfpTMiAM7UfN7oeOnWGURqZUtvPzQGukbTTERZiWwreZ09uc30HaMQr0O+aqJCwionqyWKCYta9bFarQg5DnY+yix4HJ0bIhljmmYqSDp33SrPfkW9M/9Wwu7rrieHXH5sx84qrutHwneXUEZV63SeL62cGC7cdZJclM8Ud8LudZj/dOCqx353+vfyRfUsrR6SzJSs8v3eYlFZEh6hr9IlP3TQbKLs3PwKb6PhBUR3ygSsxcybHMOZmYHZ5Fjt8yt3siJ3i4NG2d/gKnIxW9Q==</Modulus><Exponent>AQAB</Exponent><P>7B1SXozawvW/3dIVueP31e7V/HAMKmB/xfquHM8eAkwonbu7WQftXMsAU3TTyipFuuszQuh2UhcfqHZLuSGTHbP66wQwKEWf6dS0+y7CFNKUoeRzcpm4mjQM7LWJDGtv9VPPGaRmu4yMj5Ojs0NmxjDuCOhZ2N3ca+cxgw1M/E8=</P><Q>1/kSbeQQJ02si78v6n7gsshV0QpXzvJbJdBvCQkFPUthP8iDerY15kzUcoU7dYPIDMns2CndWPL26h996lJ+DHVkxnVrbSUEpBY6b+0SA9heK/WzXe1JwIFLoqeyu3bZpK5KglYm2PPh+RH1LJVihJI1mHYjCZssO0MpfwlG03s=</Q><DP>FN0WbTJnFjke5hvtPYrOWIINOIwyFwCF6dmXzwXiMfPG1wFCscBIkh2B/t3g5QlNNhIYan4eDmzqqDkjwc0csdA4iNHK65QTaFcaUuOz1KEy7wc/yE2bCU02Iyh7XrSTpQrtzuc/CK2Hshwqp+l5yGOEdRcK8WXRV1uLfXgMaHM=</DP><DQ>FgAVVIRq8NYEwaeUJfsOwKePtl+rWjVt+4gkB3OXyQqouWqfmhx9mRwyeAgCapImCsd3DP4Wwjzd0jOrC/ejR3md7ml/q/qdYmmxQj2QHDwqO6gnwWWuoaGKJuOWXWpZ+WCXzncgNfGCD3E43HXLN139f65pG01nUBIjZAF56Yk=</DQ><InverseQ>WGRDq3S4LIgihPGBYLwwKjRR4VWN5+U0/7o7MEv5bIpqUpNK8m18pbTudxAcEf4aaq0bztunu2wJh/5pWCFD43QcZVXak4v3LDKlL1b8qBejC9X7Fw/HiWq4GVGhqOaA1srLiSDuibWTTsPsn+TMdGP1ikO9S5cwDoLPPpnRPHY=</InverseQ><D>EpVN7N3OIrrpzT5BVreP5c/zcix9Ruanpx0o8sOzzsCheshpllwy2VdCXTuplkLrUZOQvksOOsSw7t/8JfQE3dgfaa18C2IWyR0Xe8ac0mWHLhgo87k8UbfLZqiTwxoMfkAzmSoJg/MIpOzI+VafVDmtrHDWtgFSf8YXbUeSLK7B0CV4YVY4Z99idkGOq8Ogfvm1Y+AKUMyotIloR4+ym+ID/Tewya/7c6HGhHnFDG9vOiD+Wc1fo9gIbQ+jSVUR+aLybvDt6Wnu2rLvobGjO4BBDMvWpJO8b1Nf7EFfCsngn6oiSafxJKlqFB7MRwE6TaJBlOKTSRtmxBTcULNI2Q==</D></RSAKeyValue>");
 
@@ -303,13 +305,14 @@ namespace Quatevia.ePOP3.Network
 									// On envoie les données sérialisées
 									if(rsaPrivateKey == null)
 									{
-										Socket.Send(sendBuffer, sendBuffer.Length, SocketFlags.None);
+										SendFrame(sendBuffer, sendBuffer.Length);
 									}
 									else
 									{
-										int bufferLength = rsaPrivateKey.Encrypt(sendBuffer, 0, sendBuffer.Length, transmissionBuffer);
+										Byte[] encryptedBuffer = new Byte[sendBuffer.Length + 64];
+										int bufferLength = rsaPrivateKey.Encrypt(sendBuffer, 0, sendBuffer.Length, encryptedBuffer);
 
-										Socket.Send(transmissionBuffer, bufferLength, SocketFlags.None);
+										SendFrame(encryptedBuffer, bufferLength);
 									}
 									if(id > 0)
 									{
@@ -395,8 +398,11 @@ namespace Quatevia.ePOP3.Network
 
 					//-----
 					// On procède à l'enregistrement des données seulement si on a obtenu un nombre d'octets cohérents
-					if(byteRead > 0 || receptionObject != null)
+					// The bytes join those not yet read, and each complete frame is one message,
+					// whatever the socket's reads cut.
+					foreach(Byte[] frame in ReceivedFrames(byteRead))
 					{
+						receptionObject = null;
 						if(receptionObject == null)
 						{
 							//-----
@@ -409,12 +415,13 @@ namespace Quatevia.ePOP3.Network
 								// Récupération des données
 								if(rsaPrivateKey == null)
 								{
-									receptionBufferTmp = receptionBuffer;
+									receptionBufferTmp = frame;
+									byteRead = frame.Length;
 								}
 								else
 								{
 									receptionBufferTmp = transmissionBuffer;
-									byteRead = rsaPrivateKey.Decrypt(receptionBuffer, 0, byteRead, transmissionBuffer);
+									byteRead = rsaPrivateKey.Decrypt(frame, 0, frame.Length, transmissionBuffer);
 								}
 								MemoryStream memoryStream = new MemoryStream(receptionBufferTmp, 0, byteRead, false);
 								BinaryFormatter binaryFormatter = new BinaryFormatter();
@@ -555,6 +562,47 @@ namespace Quatevia.ePOP3.Network
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Sends one message as a frame: its length on 4 bytes, then its bytes. Frames from two
+		/// threads are not mixed.
+		/// </summary>
+		private void SendFrame(Byte[] _buffer, int _length)
+		{
+			Byte[] frame = new Byte[4 + _length];
+			Buffer.BlockCopy(BitConverter.GetBytes(_length), 0, frame, 0, 4);
+			Buffer.BlockCopy(_buffer, 0, frame, 4, _length);
+			lock(pendingReception)
+			{
+				Socket.Send(frame, frame.Length, SocketFlags.None);
+			}
+		}
+
+		/// <summary>
+		/// Adds the bytes just read to those pending and returns the frames now complete, in
+		/// order; what is left of a frame waits for the next read.
+		/// </summary>
+		private List<Byte[]> ReceivedFrames(int _byteRead)
+		{
+			List<Byte[]> frames = new List<Byte[]>();
+			if(_byteRead <= 0)
+			{
+				return frames;
+			}
+			pendingReception.Write(receptionBuffer, 0, _byteRead);
+			Byte[] pending = pendingReception.ToArray();
+			int offset = 0;
+			while(pending.Length - offset >= 4 && pending.Length - offset - 4 >= BitConverter.ToInt32(pending, offset))
+			{
+				Byte[] frame = new Byte[BitConverter.ToInt32(pending, offset)];
+				Buffer.BlockCopy(pending, offset + 4, frame, 0, frame.Length);
+				frames.Add(frame);
+				offset += 4 + frame.Length;
+			}
+			pendingReception.SetLength(0);
+			pendingReception.Write(pending, offset, pending.Length - offset);
+			return frames;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

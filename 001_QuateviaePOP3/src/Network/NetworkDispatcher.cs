@@ -60,16 +60,22 @@ namespace Quatevia.ePOP3.Network
             if (listener.State != NetworkListenerState.Closed)
                 Close();
             
-            // With a null or empty address the listener keeps whatever EndPoint it already has.
+            // With a null or empty address and no port the listener keeps whatever EndPoint it
+            // already has.
             if (_ipAddress != null && _ipAddress.Length > 0)
             {
                 IPHostEntry ipHostInfo = Dns.GetHostEntry(_ipAddress);
-                // Only the first address the lookup returns is used, so which interface is bound
-                // follows the resolver's order.
-                IPAddress ipAddress = ipHostInfo.AddressList[0];
+                // The first IPv4 address the lookup returns is used, since the listener's socket
+                // is IPv4.
+                IPAddress ipAddress = Array.Find(ipHostInfo.AddressList, a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
 
                 // A port of 0 means the default 3358.
                 listener.EndPoint = new IPEndPoint(ipAddress, (_port == 0 ? 3358 : _port));
+            }
+            else if (_port != 0)
+            {
+                // Without an address, the port is listened on on every interface.
+                listener.EndPoint = new IPEndPoint(IPAddress.Any, _port);
             }
             
             listener.Listen();
@@ -106,6 +112,12 @@ namespace Quatevia.ePOP3.Network
 
 		public NetworkDialog OpenDialog(NetworkDialog _dialog)
 		{
+			// A dispatcher that creates no dialog of the asked type opens none, and the peer is
+			// told so.
+			if (_dialog == null)
+			{
+				return null;
+			}
 			// Added before Begin so the dialog is already found by connection id if Begin triggers
 			// traffic on it.
 			dialogs.Add(_dialog);

@@ -520,7 +520,7 @@ namespace Quatevia.ePOP3.Network
                 ParameterInfo[] parameters = method.GetParameters();
                 for (int paramIndex = 0; paramIndex < _methodHeader.ParametersTypes.ParametersCount; paramIndex++)
                 {
-                    if (!_methodHeader.ParametersTypes.ParameterType(paramIndex).Equals(parameters[paramIndex].ParameterType))
+                    if (!parameters[paramIndex].ParameterType.IsAssignableFrom(_methodHeader.ParametersTypes.ParameterType(paramIndex)))
                     {
                         throw new
                             DispatcherException(string.Format(NetworkMsg.DISPATCHER_parameter_id_paramType_doesNotHaveTheCorrectType_hasType_methodName_onObjectId,
@@ -550,7 +550,7 @@ namespace Quatevia.ePOP3.Network
             if (property == null)
             {
                 throw new DispatcherException(
-                    string.Format(NetworkMsg.DISPATCHER_cannotFindMethod_methodName_onObjectId, _propertyHeader.PropertyName, _objectId,
+                    string.Format(NetworkMsg.DISPATCHER_cannotFindProperty_propertyName_onObjectId, _propertyHeader.PropertyName, _objectId,
                     instance.GetType().Name));
             }
             else
@@ -597,7 +597,7 @@ namespace Quatevia.ePOP3.Network
                     }
                     else
                     {
-                        throw new DispatcherException(string.Format(NetworkMsg.DISPATCHER_propertyName_isNotReadable, _propertyHeader.PropertyName, _objectId));
+                        throw new DispatcherException(string.Format(NetworkMsg.DISPATCHER_propertyName_isNotWritable, _propertyHeader.PropertyName, _objectId));
                     }
                 }
                 else
@@ -640,6 +640,11 @@ namespace Quatevia.ePOP3.Network
                     {
                         instance = e.InstanciatedObject;
                     }
+                }
+                else
+                {
+                    // A refusal leaves no type to create, so the instanciation is rejected below.
+                    objectType = null;
                 }
             }
  
