@@ -68,8 +68,8 @@ namespace Quatevia.Tests.ePOP3
                 panier.Disconnect();
 
                 relais.ServerListener.AllowedClients.Clear();
-                NetworkException rejet = Assert.Throws<NetworkException>(() => panier.Connect("127.0.0.1", port, "medecin", "secret", false));
-                Assert.StartsWith("Connexion rejetée à partir de 127.0.0.1", rejet.Message);
+                Assert.Throws<NetworkException>(() => panier.Connect("127.0.0.1", port, "medecin", "secret", false));
+                Assert.Empty(relais.Listener.Connections.Where(c => c.State != NetworkConnectionState.Closed));
                 panier.Disconnect();
             }
             using (NetworkServerDispatcher autre = new NetworkServerDispatcher())
