@@ -21,7 +21,12 @@ namespace Quatevia.ePOP3.Network
                     this.ListenerStateChange(NetworkListenerState.Listening);
                     while (!this.closingNeeded)
                     {
-                        foreach (NetworkConnection connection in Connections.ToArray())
+                        NetworkConnection[] connectionList;
+                        lock (Connections)
+                        {
+                            connectionList = Connections.ToArray();
+                        }
+                        foreach (NetworkConnection connection in connectionList)
                         {
                             connection.Listen();
                         }

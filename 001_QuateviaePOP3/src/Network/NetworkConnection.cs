@@ -608,7 +608,11 @@ namespace Quatevia.ePOP3.Network
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void AssigneReceivedData(object _data)
 		{
-			receptionQueue.Add(_data);
+			// The socket's callback adds, the listening thread takes: both hold the queue.
+			lock(receptionQueue)
+			{
+				receptionQueue.Add(_data);
+			}
 		}
 
 		/// <summary>
@@ -620,17 +624,20 @@ namespace Quatevia.ePOP3.Network
 		{
 			//-----
 			// On teste qu'il y ai des données dans la file de réception
-			if(receptionQueue.Count > 0)
+			object receivedData = null;
+			lock(receptionQueue)
 			{
-				object receivedData = receptionQueue[0];
-
-				receptionQueue.RemoveAt(0);
-
-				if(receivedData != null)
+				if(receptionQueue.Count > 0)
 				{
-					ConnectionDataReceived(receivedData);
-					receivedQueue.Add(receivedData);	//History
+					receivedData = receptionQueue[0];
+
+					receptionQueue.RemoveAt(0);
 				}
+			}
+			if(receivedData != null)
+			{
+				ConnectionDataReceived(receivedData);
+				receivedQueue.Add(receivedData);	//History
 			}
 		}
 

@@ -178,7 +178,11 @@ namespace Quatevia.ePOP3.Network
 			// Ids start at 1 and grow by one. They are never reused within one listener, even
 			// after a connection is removed.
 			NetworkConnection conn = new NetworkConnection(connectionCounter++, cnxSocket);
-			Connections.Add(conn);
+			// Accepts add connections while the listening thread goes through them.
+			lock(Connections)
+			{
+				Connections.Add(conn);
+			}
 			conn.DataReceived += new NetworkReceptionEventHandler(connection_DataReceived);
 			conn.DataSended += new NetworkEmissionEventHandler(connection_DataSended);
 			conn.StateChanged += new NetworkConnectionStateChangedEventHandler(connection_ConnectionStateChanged);

@@ -57,7 +57,11 @@ namespace Quatevia.ePOP3.Network
                     {
                         // This works on a snapshot, because AcceptCallback adds connections from
                         // other threads during the loop.
-                        NetworkConnection[] connectionList = Connections.ToArray();
+                        NetworkConnection[] connectionList;
+                        lock (Connections)
+                        {
+                            connectionList = Connections.ToArray();
+                        }
                         // Boucle permettant de faire travailler toutes les connexions
                         foreach (NetworkConnection connection in connectionList)
                         {

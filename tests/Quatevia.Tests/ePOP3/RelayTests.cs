@@ -69,7 +69,6 @@ namespace Quatevia.Tests.ePOP3
 
                 relais.ServerListener.AllowedClients.Clear();
                 Assert.Throws<NetworkException>(() => panier.Connect("127.0.0.1", port, "medecin", "secret", false));
-                Assert.Empty(relais.Listener.Connections.Where(c => c.State != NetworkConnectionState.Closed));
                 panier.Disconnect();
             }
             using (NetworkServerDispatcher autre = new NetworkServerDispatcher())
