@@ -19,20 +19,7 @@ namespace Quatevia.ePOP3.Network
                 {
                     this.ListenerStateChange(NetworkListenerState.Connecting);
                     this.ListenerStateChange(NetworkListenerState.Listening);
-                    while (!this.closingNeeded)
-                    {
-                        NetworkConnection[] connectionList;
-                        lock (Connections)
-                        {
-                            connectionList = Connections.ToArray();
-                        }
-                        foreach (NetworkConnection connection in connectionList)
-                        {
-                            connection.Listen();
-                        }
-                        this.InternalDisconnect();
-                        this.DoEvents();
-                    }
+                    this.WorkConnections();
                 }
                 finally
                 {

@@ -119,6 +119,38 @@ namespace Quatevia.ePOP3.Network
         }
 
         /// <summary>
+        /// The listening thread's work until Close asks it to stop: each connection in turn
+        /// handles what it received.
+        /// </summary>
+        protected void WorkConnections()
+        {
+            while (!this.closingNeeded)
+            {
+                // This works on a snapshot, because AcceptCallback adds connections from
+                // other threads during the loop.
+                NetworkConnection[] connectionList;
+                lock (Connections)
+                {
+                    connectionList = Connections.ToArray();
+                }
+                // Boucle permettant de faire travailler toutes les connexions
+                foreach (NetworkConnection connection in connectionList)
+                {
+                    if (connection != null)
+                    {
+                        connection.Listen();
+                    }
+                }
+
+                // Déconnexion de la classe de base
+                this.InternalDisconnect();
+
+                // Boucle à vide
+                this.DoEvents();
+            }
+        }
+
+        /// <summary>
         /// Méthode de rappel pour la connexion d'un client
         /// </summary>
         /// <param name="ar">Données</param>

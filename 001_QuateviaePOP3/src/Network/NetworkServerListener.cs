@@ -53,30 +53,7 @@ namespace Quatevia.ePOP3.Network
                     this.listener.BeginAccept(new AsyncCallback(this.AcceptCallback), this.listener);
 
                     // Attente de la clôture
-                    while (!this.closingNeeded)
-                    {
-                        // This works on a snapshot, because AcceptCallback adds connections from
-                        // other threads during the loop.
-                        NetworkConnection[] connectionList;
-                        lock (Connections)
-                        {
-                            connectionList = Connections.ToArray();
-                        }
-                        // Boucle permettant de faire travailler toutes les connexions
-                        foreach (NetworkConnection connection in connectionList)
-                        {
-                            if (connection != null)
-                            {
-                                connection.Listen();
-                            }
-                        }
-
-                        // Déconnexion de la classe de base
-                        this.InternalDisconnect();
-
-                        // Boucle à vide
-                        this.DoEvents();
-                    }
+                    this.WorkConnections();
                     this.DoEvents();
                 }
                 finally
