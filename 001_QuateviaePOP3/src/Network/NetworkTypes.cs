@@ -124,8 +124,6 @@ namespace Quatevia.ePOP3.Network
             path = _path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
-        public string Path { get { return path; } }
-
         public void AddEvent(NetworkEvent _event)
         {
             lock (pending)
