@@ -147,8 +147,8 @@ namespace Quatevia.ePOP3
 			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(Path.GetTempFileName());
 			// Both working directories sit under _tempDir, so ReleaseTemp deleting _tempDir
 			// removes them both.
-			_dirTransmission = _tempDir + "trans" + "\\";
-			_dirFichiers = _tempDir + "dirfich" + "\\";
+			_dirTransmission = _tempDir + "\\" + "trans" + "\\";
+			_dirFichiers = _tempDir + "\\" + "dirfich" + "\\";
 		}
 		/// <summary>
 		/// Constructeur de Basket avec le choix du répertoire d'opérations temporaires
@@ -176,8 +176,8 @@ namespace Quatevia.ePOP3
 				_tempDir = _tempDir + "\\";
 
 			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(Path.GetTempFileName());
-			_dirTransmission = _tempDir + "trans" + "\\";
-			_dirFichiers = _tempDir + "dirfich" + "\\";
+			_dirTransmission = _tempDir + "\\" + "trans" + "\\";
+			_dirFichiers = _tempDir + "\\" + "dirfich" + "\\";
 		}
 		#endregion
 		#region Méthodes privées

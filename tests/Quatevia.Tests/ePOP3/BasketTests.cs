@@ -72,6 +72,7 @@ namespace Quatevia.Tests.ePOP3
             panier.Export(envoi);
             Assert.True(File.Exists(Path.Combine(envoi, "123456789.RSS.2026.3.pop")));
             Assert.True(File.Exists(Path.Combine(envoi, "987654321.RSS.2026.0.pop")));
+            Assert.Empty(Directory.GetDirectories(dossier, "ePOP3-*"));
 
             panier.RemoveFile(premier);
             Assert.Null(panier.FindFileByPath(premier));
