@@ -40,15 +40,15 @@ namespace Quatevia.Tests
             List<long> nums = new List<long>();
             foreach (string ipp in new[] { "IPP1", "IPP2", "IPP3" })
             {
-                long num = (long)ImportTests.Scalaire("SELECT NUM FROM PATIENTS_IMPORTES WHERE NO_IPP = '" + ipp + "'");
+                long num = (long)ImportTests.Scalaire("SELECT NUM FROM PATIENTS_IMPORTES WHERE NO_IPP = @p0", ipp);
                 nums.Add(num);
-                ImportTests.Scalaire("INSERT INTO Questionnaires (NoAdminSej, NUM_ADMISSION, EligibleInd, familyname) VALUES (" + num + ", 'A-" + ipp + "', 1, 'X')");
+                ImportTests.Scalaire("INSERT INTO Questionnaires (NoAdminSej, NUM_ADMISSION, EligibleInd, familyname) VALUES (@p0, @p1, 1, 'X')", num, "A-" + ipp);
                 ImportTests.Scalaire("INSERT INTO InfosPatients (NoAdminSej, Sexe, DateNaissance, DateEntree, DateSortie, NoUF, NoUH, TelPortable, TelFixe, NomCarteVille, "
-                    + "Champ1, Champ2, Champ3, Champ4, Champ5, Champ6, Champ7, Champ8) VALUES (" + num
-                    + ", '1', '01011980', '01022026', '05022026', '2203', 'UH1', '0607080910', '0102030405', 'Paris', 'c1', 'c2', 'c3', 'c4', 'c5', 'c6', 'c7', 'c8')");
+                    + "Champ1, Champ2, Champ3, Champ4, Champ5, Champ6, Champ7, Champ8) VALUES (@p0"
+                    + ", '1', '01011980', '01022026', '05022026', '2203', 'UH1', '0607080910', '0102030405', 'Paris', 'c1', 'c2', 'c3', 'c4', 'c5', 'c6', 'c7', 'c8')", num);
             }
-            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 0 WHERE num IN (" + nums[0] + ", " + nums[1] + ")");
-            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 2 WHERE num = " + nums[2]);
+            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 0 WHERE num IN (@p0, @p1)", nums[0], nums[1]);
+            ImportTests.Scalaire("UPDATE pt_trans SET transmit = 2 WHERE num = @p0", nums[2]);
             Assert.True(Moteur.RenseignerMotDePasse("secret"));
             Moteur.DossFicInstitut = Path.Combine(dossier, "envoi") + "\\";
             Directory.CreateDirectory(Path.Combine(dossier, "envoi"));
@@ -86,7 +86,7 @@ namespace Quatevia.Tests
                 }
 
                 // Exported, counted in the quota; the period and the draw move on.
-                Assert.Equal(2L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES WHERE EXPORT = 1 AND NUM IN (" + nums[0] + ", " + nums[1] + ")"));
+                Assert.Equal(2L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES WHERE EXPORT = 1 AND NUM IN (@p0, @p1)", nums[0], nums[1]));
                 Assert.True(ExportLimits.ExportLimitChecker.CheckExportLimits());
                 Assert.Equal(2, Moteur.EntierNbPatExportes);
                 Assert.Equal("2", Moteur.ChaineNumPeriode);

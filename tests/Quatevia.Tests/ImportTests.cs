@@ -42,13 +42,16 @@ namespace Quatevia.Tests
             Assert.True(Moteur.ImporterFicPatEtab());
         }
 
-        internal static object Scalaire(string sql)
+        /// <summary>Runs the SQL on the base, its values bound in order as @p0, @p1...</summary>
+        internal static object Scalaire(string sql, params object[] valeurs)
         {
             using (SQLiteConnection cnx = new SQLiteConnection("Data Source=" + paramSQLite.baseSQLite))
             {
                 cnx.Open();
                 using (SQLiteCommand cmd = new SQLiteCommand(sql, cnx))
                 {
+                    for (int i = 0; i < valeurs.Length; i++)
+                        cmd.Parameters.AddWithValue("@p" + i, valeurs[i]);
                     return cmd.ExecuteScalar();
                 }
             }
@@ -86,8 +89,8 @@ namespace Quatevia.Tests
                 int decoche = System.Convert.ToInt32(grille.Rows[1].Cells["Num"].Value);
                 Assert.True((bool)typeof(frmIsatisf).GetMethod("ConfirmerExport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fenetre, null));
 
-                Assert.Equal(0L, Scalaire("SELECT TRANSMIT FROM PATIENTS_IMPORTES WHERE NUM = " + coche));
-                Assert.Equal(2L, Scalaire("SELECT TRANSMIT FROM PATIENTS_IMPORTES WHERE NUM = " + decoche));
+                Assert.Equal(0L, Scalaire("SELECT TRANSMIT FROM PATIENTS_IMPORTES WHERE NUM = @p0", coche));
+                Assert.Equal(2L, Scalaire("SELECT TRANSMIT FROM PATIENTS_IMPORTES WHERE NUM = @p0", decoche));
                 fenetre.Close();
             }
         }
@@ -105,11 +108,11 @@ namespace Quatevia.Tests
                     Ligne("MARTIN", "IPP2"));
 
                 Assert.Equal(2, Moteur.EntierNbPatImportes);
-                Assert.Equal("20022026", Scalaire("SELECT DATE_SORTIE FROM PATIENTS_IMPORTES WHERE ACTIF = 1 AND NO_IPP = 'IPP1'"));
+                Assert.Equal("20022026", Scalaire("SELECT DATE_SORTIE FROM PATIENTS_IMPORTES WHERE ACTIF = 1 AND NO_IPP = @p0", "IPP1"));
                 Assert.StartsWith("2;#Un séjour plus récent", File.ReadAllLines(Moteur.FicPatientsEtabImportErr, Encoding.Default).Single());
 
                 // MARTIN is exported; a new file may not bring the same IPP again.
-                Scalaire("UPDATE PATIENTS_IMPORTES SET EXPORT = 1 WHERE NO_IPP = 'IPP2'");
+                Scalaire("UPDATE PATIENTS_IMPORTES SET EXPORT = 1 WHERE NO_IPP = @p0", "IPP2");
                 Importer(dossier, Ligne("MARTIN", "IPP2"), Ligne("PETIT", "IPP3"));
 
                 Assert.Equal(1, Moteur.EntierNbPatImportes);

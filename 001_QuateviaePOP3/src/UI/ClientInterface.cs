@@ -293,7 +293,8 @@ namespace Quatevia.ePOP3.UI
 							// made after loading are included.
 							m_basket.Comments = commentaireTextBox.Text;
 
-							ClientTransmitter.TransmitBasket(m_basket, configurationInterface1.Configuration);
+							if (ClientTransmitter.TransmitBasket(m_basket, configurationInterface1.Configuration))
+								m_needToSave = false;
 						}
 						finally
 						{
@@ -440,7 +441,7 @@ namespace Quatevia.ePOP3.UI
 
 				/// <summary>
 				/// Maps the current grid row index to the same row of the first table and reads its
-				/// "id". Returns -1 when nothing is bound or selected, or the index is out of
+				/// "FILEID". Returns -1 when nothing is bound or selected, or the index is out of
 				/// range.
 				/// </summary>
 				private int SelectedFileId

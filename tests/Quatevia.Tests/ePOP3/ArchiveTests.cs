@@ -78,28 +78,6 @@ namespace Quatevia.Tests.ePOP3
     public class ConfigurationTests
     {
         [Fact]
-        public void TheClientConfigurationComesBackFromItsFileWithThePasswordsEncrypted()
-        {
-            string fichier = Path.Combine(BasketTests.NewFolder(), "Config.xml");
-            EPOPClientConfiguration configuration = new EPOPClientConfiguration(fichier)
-            {
-                DirectConnect = false, EpopServerIP = "127.0.0.1", EpopServerPort = 4000,
-                UseProxy = true, ProxyHost = "proxy.local", ProxyPort = 8080, UseProxyAutentification = true,
-                ProxyUser = "pu", ProxyPassword = "proxy-secret", EpmsiUser = "eu", EpmsiPassword = "epmsi-secret",
-                EpmsiURL = "http://127.0.0.1:8099/", EncryptTransmission = true,
-            };
-            configuration.SaveToFile();
-
-            string texte = File.ReadAllText(fichier);
-            Assert.DoesNotContain("proxy-secret", texte);
-            Assert.DoesNotContain("epmsi-secret", texte);
-            EPOPClientConfiguration relue = new EPOPClientConfiguration(fichier);
-            Assert.Equal(new object[] { false, "127.0.0.1", 4000, true, "proxy.local", 8080, true, "pu", "proxy-secret", "eu", "epmsi-secret", "http://127.0.0.1:8099/", true },
-                new object[] { relue.DirectConnect, relue.EpopServerIP, relue.EpopServerPort, relue.UseProxy, relue.ProxyHost, relue.ProxyPort,
-                    relue.UseProxyAutentification, relue.ProxyUser, relue.ProxyPassword, relue.EpmsiUser, relue.EpmsiPassword, relue.EpmsiURL, relue.EncryptTransmission });
-        }
-
-        [Fact]
         public void TheServerConfigurationComesBackFromItsFileWithThePasswordEncrypted()
         {
             string fichier = Path.Combine(BasketTests.NewFolder(), "Server.xml");

@@ -62,7 +62,7 @@ namespace Quatevia.Tests.ePOP3
                 ConfigurationInterface configuration = new ConfigurationInterface();
                 fenetre.Controls.Add(configuration);
                 fenetre.Show();
-                configuration.Configuration = new EPOPClientConfiguration(fichier);
+                configuration.Configuration = new EPOPClientConfiguration(fichier) { EpmsiUser = "eu", EpmsiPassword = "epmsi-secret", EpmsiURL = "http://127.0.0.1:8099/" };
                 Dialogs.Field<RadioButton>(configuration, "rbDirect").Checked = true;
                 Dialogs.Field<TextBox>(configuration, "tbEpopServerIP").Text = "127.0.0.1";
                 TextBox port = Dialogs.Field<TextBox>(configuration, "tbEpopServerPort");
@@ -74,15 +74,28 @@ namespace Quatevia.Tests.ePOP3
 
                 port.Text = "4000";
                 Dialogs.Field<CheckBox>(configuration, "cbCryptTransmission").Checked = true;
+                Dialogs.Field<CheckBox>(configuration, "cbControlProxy").Checked = true;
+                Dialogs.Field<TextBox>(configuration, "txProxyAddress").Text = "proxy.local";
+                Dialogs.Field<TextBox>(configuration, "txProxyPort").Text = "8080";
+                Dialogs.Field<CheckBox>(configuration, "cbProxtAutentification").Checked = true;
+                Dialogs.Field<TextBox>(configuration, "txProxyUser").Text = "pu";
+                Dialogs.Field<TextBox>(configuration, "txProxyPassword").Text = "proxy-secret";
                 configuration.ConfigurationFromScreen(true);
                 configuration.ConfigurationToFile();
 
+                // Back from the file, the passwords not in clear there.
+                string texte = File.ReadAllText(fichier);
+                Assert.DoesNotContain("proxy-secret", texte);
+                Assert.DoesNotContain("epmsi-secret", texte);
                 configuration.Configuration = new EPOPClientConfiguration(fichier);
                 port.Text = string.Empty;
                 configuration.ConfigurationToScreen();
                 Assert.Equal("4000", port.Text);
                 Assert.True(Dialogs.Field<RadioButton>(configuration, "rbDirect").Checked);
-                Assert.True(configuration.Configuration.EncryptTransmission);
+                EPOPClientConfiguration relue = configuration.Configuration;
+                Assert.Equal(new object[] { false, "127.0.0.1", 4000, true, "proxy.local", 8080, true, "pu", "proxy-secret", "eu", "epmsi-secret", "http://127.0.0.1:8099/", true },
+                    new object[] { relue.DirectConnect, relue.EpopServerIP, relue.EpopServerPort, relue.UseProxy, relue.ProxyHost, relue.ProxyPort,
+                        relue.UseProxyAutentification, relue.ProxyUser, relue.ProxyPassword, relue.EpmsiUser, relue.EpmsiPassword, relue.EpmsiURL, relue.EncryptTransmission });
                 fenetre.Close();
             }
         }

@@ -104,7 +104,7 @@ namespace Quatevia.Tests.ePOP3
                 Assert.Single(Directory.GetFiles(recus, "*.fields.txt"));
                 configuration.TestConnection();
                 relais.Close();
-                Assert.ThrowsAny<System.Exception>(() => configuration.TestConnection());
+                Assert.Equal(System.Net.Sockets.SocketError.ConnectionRefused, Assert.Throws<System.Net.Sockets.SocketException>(() => configuration.TestConnection()).SocketErrorCode);
                 Dialogs.Field<ClientProgressionForm>(client, "m_progressionForm").Close();
                 fenetre.Close();
             }

@@ -42,70 +42,48 @@ namespace Quatevia.Tests.ePOP3
             };
         }
 
-        [Fact]
-        public void EachPartOfEachFileIsPostedWithTheLoginAndItsOwnFields()
+        /// <summary>The user closes each progress window once its transmission is over, after the test has read it.</summary>
+        internal static Timer Closing(Action<string, string> read)
         {
-            string url, recus;
-            using (Server(out url, out recus))
+            Timer fermeture = new Timer { Interval = 100 };
+            fermeture.Tick += delegate
             {
-                string dossier = BasketTests.NewFolder();
-                Basket panier = new Basket(dossier);
-                panier.AddFile(BasketTests.Archive(dossier, "gros", "123456789", "3", 6000000));
-                panier.AddFile(BasketTests.Archive(dossier, "petit", "987654321", "4"));
-                panier.Connect(url, "medecin", "secret", false, "", 0, false, "", "");
-
-                Assert.True(panier.Transmit());
-                string[] champs = Directory.GetFiles(recus, "*.fields.txt").OrderBy(f => f).ToArray();
-                Assert.Equal(3, champs.Length);
-                foreach (string fichier in champs)
+                foreach (ClientProgressionForm progression in Application.OpenForms.OfType<ClientProgressionForm>().Where(f => f.Terminated && f.Visible).ToList())
                 {
-                    string[] lignes = File.ReadAllLines(fichier);
-                    Assert.Contains("EpmsiLogin=medecin", lignes);
-                    Assert.Single(lignes, l => l.StartsWith("NomFichier="));
-                    Assert.True(File.Exists(fichier.Substring(0, fichier.Length - ".fields.txt".Length)));
+                    read(Dialogs.Field<ListBox>(progression, "lstMessages").Items.Cast<object>().Last().ToString(), Dialogs.Field<TextBox>(progression, "txtDetails").Text);
+                    progression.Hide();
                 }
-                Assert.Equal(new[] { "NomFichier=TESTPMSI.2026.3.0.pop", "NomFichier=TESTPMSI.2026.3.1.pop", "NomFichier=TESTPMSI.2026.4.pop" },
-                    champs.Select(f => File.ReadAllLines(f).Single(l => l.StartsWith("NomFichier="))));
-                Assert.Contains("ArchivePatientFinessNumber=987654321", File.ReadAllLines(champs[2]));
-            }
+            };
+            fermeture.Start();
+            return fermeture;
         }
 
         [Fact]
         public void AWrongPasswordIsRefusedAndTheServersAnswerShown()
         {
-            string url, recus;
+            string url, recus, derniere = null, details = null;
             using (Server(out url, out recus))
-            using (Timer fermeture = new Timer { Interval = 100 })
+            using (Closing((ligne, detail) => { derniere = ligne; details = detail; }))
             {
                 string dossier = BasketTests.NewFolder();
                 Basket panier = new Basket(dossier);
                 panier.AddFile(BasketTests.Archive(dossier, "lot", "123456789", "3"));
-                string[] lignes = null;
-                string details = null;
-                // The user closes the progress window once the transmission is over.
-                fermeture.Tick += delegate
-                {
-                    foreach (ClientProgressionForm progression in Application.OpenForms.OfType<ClientProgressionForm>().Where(f => f.Terminated && f.Visible).ToList())
-                    {
-                        lignes = progression.Messages;
-                        details = Dialogs.Field<TextBox>(progression, "txtDetails").Text;
-                        progression.Hide();
-                    }
-                };
-                fermeture.Start();
 
                 Assert.False(ClientTransmitter.TransmitBasket(panier, Configuration(url, "faux")));
-                Assert.Equal("Erreur : Le client n'a pas pu transmettre le fichier à ePMSI, ePMSI a répondu par un code d'erreur.", lignes.Last());
+                Assert.Equal("Erreur : Le client n'a pas pu transmettre le fichier à ePMSI, ePMSI a répondu par un code d'erreur.", derniere);
                 Assert.Equal("ERREUR : identifiant ou mot de passe refusé pour l'utilisateur medecin", details);
                 Assert.Empty(Directory.GetFiles(recus));
             }
         }
 
         [Fact]
-        public void TheClientControlSendsItsBasketAndShowsTheProgress()
+        public void EnvoyerPostsEachPartOfEachFileWithTheLoginAndLeavesNothingToAskOrClean()
         {
-            string url, recus;
+            string url, recus, derniere = null;
+            string travail = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            int dossiers = Directory.GetDirectories(travail, "ePOP3-*").Length;
             using (Server(out url, out recus))
+            using (Closing((ligne, detail) => derniere = ligne))
             using (Form fenetre = new Form())
             {
                 string dossier = BasketTests.NewFolder();
@@ -115,17 +93,26 @@ namespace Quatevia.Tests.ePOP3
                 ConfigurationInterface configuration = Dialogs.Field<ConfigurationInterface>(client, "configurationInterface1");
                 configuration.Configuration = Configuration(url, "secret");
                 configuration.ConfigurationToScreen();
-                client.AddToBasket(BasketTests.Archive(dossier, "premier", "123456789", "3"));
-                client.AddToBasket(BasketTests.Archive(dossier, "second", "987654321", "4"));
+                client.AddToBasket(BasketTests.Archive(dossier, "gros", "123456789", "3", 6000000));
+                client.AddToBasket(BasketTests.Archive(dossier, "petit", "987654321", "4"));
 
-                Assert.True(client.TransmitBasket());
-                ClientProgressionForm progression = Dialogs.Field<ClientProgressionForm>(client, "m_progressionForm");
-                Application.DoEvents();
-                Assert.Equal("Traitement du panier terminé !", progression.Messages.Last());
-                Assert.True(progression.Terminated);
-                Assert.Equal(2, Directory.GetFiles(recus, "*.fields.txt").Length);
-                progression.Close();
-                fenetre.Close();
+                // "Envoyer", then the window closes without asking about the batch.
+                Assert.Empty(Dialogs.Answer(() => { Dialogs.Click(client, "saveToFileButton"); fenetre.Close(); }));
+                Assert.True(fenetre.IsDisposed);
+                Assert.Equal("Traitement du panier terminé !", derniere);
+                Assert.Equal(dossiers, Directory.GetDirectories(travail, "ePOP3-*").Length);
+
+                string[] champs = Directory.GetFiles(recus, "*.fields.txt").OrderBy(f => f).ToArray();
+                Assert.Equal(3, champs.Length);
+                foreach (string fichier in champs)
+                {
+                    string[] lignes = File.ReadAllLines(fichier);
+                    Assert.Contains("EpmsiLogin=medecin", lignes);
+                    Assert.True(File.Exists(fichier.Substring(0, fichier.Length - ".fields.txt".Length)));
+                }
+                Assert.Equal(new[] { "NomFichier=TESTPMSI.2026.3.0.pop", "NomFichier=TESTPMSI.2026.3.1.pop", "NomFichier=TESTPMSI.2026.4.pop" },
+                    champs.Select(f => File.ReadAllLines(f).Single(l => l.StartsWith("NomFichier="))));
+                Assert.Contains("ArchivePatientFinessNumber=987654321", File.ReadAllLines(champs[2]));
             }
         }
 
