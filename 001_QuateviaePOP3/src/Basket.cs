@@ -142,9 +142,10 @@ namespace Quatevia.ePOP3
 				_tempDir = _tempDir + "\\";
 
 			// GetTempFileName creates an empty file in the system temp folder; only its unique
-			// name is reused here to get a per-instance directory name, and that file is not
-			// removed.
-			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(Path.GetTempFileName());
+			// name is reused here to get a per-instance directory name, and that file is removed.
+			string fichierTemporaire = Path.GetTempFileName();
+			File.Delete(fichierTemporaire);
+			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(fichierTemporaire);
 			// Both working directories sit under _tempDir, so ReleaseTemp deleting _tempDir
 			// removes them both.
 			_dirTransmission = _tempDir + "\\" + "trans" + "\\";
@@ -175,7 +176,9 @@ namespace Quatevia.ePOP3
 			if (!_tempDir.EndsWith("\\"))
 				_tempDir = _tempDir + "\\";
 
-			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(Path.GetTempFileName());
+			string fichierTemporaire = Path.GetTempFileName();
+			File.Delete(fichierTemporaire);
+			_tempDir = _tempDir + "ePOP3-" + Path.GetFileName(fichierTemporaire);
 			_dirTransmission = _tempDir + "\\" + "trans" + "\\";
 			_dirFichiers = _tempDir + "\\" + "dirfich" + "\\";
 		}
@@ -737,12 +740,14 @@ namespace Quatevia.ePOP3
 			{
 				try
 				{
-					// Deletion and creation failures are ignored; a leftover directory may then
-					// still hold old files.
+					// A transmission directory that can't be emptied would send its old parts
+					// with the new file's, so that failure stops the send; creation failures are
+					// ignored.
 					Directory.Delete(_dirTransmission, true);
 				}
-				catch
+				catch (Exception ex)
 				{
+					throw new BasketException("Le répertoire de transmission " + _dirTransmission + " ne peut pas être vidé : " + ex.Message, ex);
 				}
 			}
 			if (!Directory.Exists(_dirTransmission))

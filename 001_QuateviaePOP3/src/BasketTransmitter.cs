@@ -33,8 +33,8 @@ c,FileInfo d){if(HasAFile){string e=string.Format("{0}\r\nContent-Disposition: f
 ,BoundaryString,c,d.Name);refWriter.Write(e);refWriter.Flush();Stream o=refWriter.BaseStream;byte[]t=new byte[4096];
 // The file bytes go straight to the writer's base stream in 4096-byte chunks, so the header text
 // must be flushed first or it would land after the data. An empty file writes no bytes but still
-// gets its part header and trailing CRLF.
-FileStream ar=d.OpenRead();int @as;while((@as=ar.Read(t,0,4096))>0){o.Write(t,0,@as);}ar.Close();refWriter.Write("\r\n");}else{throw 
+// gets its part header and trailing CRLF. The file is closed even when the upload fails.
+FileStream ar=d.OpenRead();try{int @as;while((@as=ar.Read(t,0,4096))>0){o.Write(t,0,@as);}}finally{ar.Close();}refWriter.Write("\r\n");}else{throw 
 new Exception("Invalid value Type");}}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public void Clear(){(paramList).Clear();HasAFile=false;}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public string TransmitData(bool _testLogin){Uri c=new Uri(url+(url.EndsWith("/")?"":"/")+(_testLogin?"testlogin.aspx":"ePop3Server.aspx"));
@@ -43,6 +43,8 @@ public string TransmitData(bool _testLogin){Uri c=new Uri(url+(url.EndsWith("/")
 Request=(HttpWebRequest)(HttpWebRequest.Create(c));Request.CookieContainer=new CookieContainer();Request.Timeout=-1;try{Request.
 Proxy=Quatevia.ePOP3.Tools.Library.CreateProxy(useProxy,proxyHost,proxyPort,useProxyAutentification,proxyUser,proxyPassword);}catch(Exception d){throw  new
 Quatevia.ePOP3.Network.NetworkException("Proxy Error:"+d.Message,d);}Request.Method="POST";Request.Headers["Accept-Encoding"]="gzip, deflate";
+// A reply compressed as asked is decompressed before it is read.
+Request.AutomaticDecompression=DecompressionMethods.GZip|DecompressionMethods.Deflate;
 // One file among the fields switches the whole body to multipart, so string fields are then
 // written as parts too. Clear resets this flag; nothing else does.
 Request.UserAgent="";if(HasAFile){InitBoundaryString();Request.ContentType="multipart/form-data; boundary="+Boundary;}else{
@@ -50,17 +52,19 @@ Request.UserAgent="";if(HasAFile){InitBoundaryString();Request.ContentType="mult
 // ampersand, e.g. a=1 then &b=2 gives "a=1&b=2". In multipart mode it is never read. Field names
 // are written without encoding in both modes.
 Request.ContentType="application/x-www-form-urlencoded";}refWriter=new StreamWriter(Request.GetRequestStream());IsFirstField=true;int
-e;BasketTransmitterValue o;for(e=0;e<(paramList).Count;e++){o=(BasketTransmitterValue) (paramList)[e];AddValueToBoundary(o);}
+e;BasketTransmitterValue o;
+// A field that can't be written (a file gone) aborts the request, which releases its connection.
+try{for(e=0;e<(paramList).Count;e++){o=(BasketTransmitterValue) (paramList)[e];AddValueToBoundary(o);}}catch{refWriter=null;Request.Abort();throw;}
 // The closing line is the delimiter with two dashes appended. The writer must be closed before
 // GetResponse, since the request stream has to be finished first.
 if(HasAFile){refWriter.Write(BoundaryFinString+"\r\n");}refWriter.Flush();refWriter.Close();refWriter=null;HttpWebResponse
-t=(HttpWebResponse)(Request.GetResponse());foreach(Cookie ar in t.Cookies){Cookies.Add(ar);}{HttpWebResponse @as=t;{Stream bo
- =@as.GetResponseStream();{byte[]bp=new byte[512];{int bq=bo.Read(bp,0,512);{string br=string.Empty;while(bq>0){br+=System.Text.Encoding.Default.GetString(bp,0,bq);bq=bo.Read(bp,0,512);}
+t=(HttpWebResponse)(Request.GetResponse());try{foreach(Cookie ar in t.Cookies){Cookies.Add(ar);}{HttpWebResponse @as=t;{Stream bo
+ =@as.GetResponseStream();{byte[]bp=new byte[512];System.Text.Decoder dc=System.Text.Encoding.Default.GetDecoder();char[]ch=new char[System.Text.Encoding.Default.GetMaxCharCount(512)];{int bq=bo.Read(bp,0,512);{string br=string.Empty;while(bq>0){br+=new string(ch,0,dc.GetChars(bp,0,bq,ch,0));bq=bo.Read(bp,0,512);}
 // Every CR and LF is removed from the reply, so a multi-line answer comes back as one joined line.
-// The reply is decoded 512 bytes at a time with the system default encoding, so a multi-byte
-// character cut by a chunk edge can come out garbled.
+// The reply is decoded with the system default encoding by one decoder, which keeps a multi-byte
+// character cut by a chunk edge whole; a failed read still releases the response.
 bo.Close();@as.Close();Request.Abort();Request=null;bo=null;@as=null;return br.Replace(""+char.ConvertFromUtf32(10)+"",string.Empty).Replace(""+
-char.ConvertFromUtf32(13)+"",string.Empty);}}}}}}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]public void TestURL(){HttpWebRequest c=(HttpWebRequest)(HttpWebRequest.Create(url));c.Timeout=-1;try{c.Proxy=Quatevia.ePOP3.Tools.Library.CreateProxy(useProxy,proxyHost,proxyPort,useProxyAutentification,proxyUser,proxyPassword);
+char.ConvertFromUtf32(13)+"",string.Empty);}}}}}}finally{t.Close();}}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]public void TestURL(){HttpWebRequest c=(HttpWebRequest)(HttpWebRequest.Create(url));c.Timeout=-1;try{c.Proxy=Quatevia.ePOP3.Tools.Library.CreateProxy(useProxy,proxyHost,proxyPort,useProxyAutentification,proxyUser,proxyPassword);
 }catch(Exception d){throw new Quatevia.ePOP3.Network.NetworkException("Proxy Error:"+d.Message,d);}c.
 Method="POST";c.ContentType="application/x-www-form-urlencoded";try{try{StreamWriter e=new StreamWriter(c.GetRequestStream());e.
 Close();}finally{c.Abort();}}catch(Exception o){throw new Quatevia.ePOP3.Network.NetworkException("URL Error:"+o.Message,o);}

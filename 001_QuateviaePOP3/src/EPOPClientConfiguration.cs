@@ -100,13 +100,14 @@ namespace Quatevia.ePOP3 {
         }
         public void LoadFromFile() {
             if (File.Exists(_fileName)) {
+                XmlTextReader reader = null;
                 try {
                     // The folder is created even on a read path, though File.Exists above already
                     // proves it exists.
                     if (!Directory.Exists(Path.GetDirectoryName(_fileName))) {
                         Directory.CreateDirectory(Path.GetDirectoryName(_fileName));
                     }
-                    XmlTextReader reader = new XmlTextReader(_fileName);
+                    reader = new XmlTextReader(_fileName);
                     // No external entities or DTD references are fetched while reading the file.
                     reader.XmlResolver = null;
 
@@ -200,11 +201,13 @@ namespace Quatevia.ePOP3 {
                             }
                         }
                     }
-                    // Close is skipped when an exception is thrown above, so the file handle stays
-                    // open until the reader is collected.
                     reader.Close();
                 }
                 catch(Exception saveException) {
+                    // The reader is closed on a failure too.
+                    if (reader != null) {
+                        reader.Close();
+                    }
                     LoadDefault();
                     throw saveException;
                 }

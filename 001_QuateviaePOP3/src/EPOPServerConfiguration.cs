@@ -219,6 +219,7 @@ namespace Quatevia.ePOP3
             this.m_UseProxyLogin = false;
             this.m_ProxyUser = string.Empty;
             this.m_ProxyPassword = string.Empty;
+            this.m_EpmsiURL = string.Empty;
             this.m_AllowAllClients = true;
             // The list is cleared in place rather than replaced, so a reference obtained earlier
             // from AllowedClients stays valid and sees the reset.
@@ -236,6 +237,7 @@ namespace Quatevia.ePOP3
         {
             if (System.IO.File.Exists(this.m_fileName))
             {
+                System.Xml.XmlTextReader reader = null;
                 try
                 {
                     // The directory is created here even though the file was just found to exist,
@@ -247,8 +249,10 @@ namespace Quatevia.ePOP3
 
                     // XmlResolver is cleared so the reader never fetches external entities or DTDs
                     // named in the file; only the file's own content is parsed.
-                    System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(m_fileName);
+                    reader = new System.Xml.XmlTextReader(m_fileName);
                     reader.XmlResolver = null;
+                    // The file's list replaces the one of an earlier load.
+                    this.m_AllowedClients.Clear();
                     if (reader.Read())
                     {
                         while (true)
@@ -338,10 +342,7 @@ namespace Quatevia.ePOP3
                                 if (reader.Name == Constants.Configuration.clientIPTagKey)
                                 {
                                     // Each client address element is appended, so the list grows
-                                    // by one for every such element in the file. Elements that
-                                    // repeat, including ones already in the list from an earlier
-                                    // load, are added again, because the list is not cleared
-                                    // before reading.
+                                    // by one for every such element in the file.
                                     this.m_AllowedClients.Add(System.Convert.ToString(reader.ReadElementContentAsString()));
                                     continue;
                                 }
@@ -362,12 +363,15 @@ namespace Quatevia.ePOP3
                             }
                         }
                     }
-                    // Close is reached only on success; when an exception is thrown, the reader is
-                    // left open.
                     reader.Close();
                 }
                 catch (Exception ex)
                 {
+                    // The reader is closed on a failure too.
+                    if (reader != null)
+                    {
+                        reader.Close();
+                    }
                     // A parse or decrypt failure discards the partly read values by restoring
                     // defaults, then rethrows so the caller still sees the error. The defaults
                     // stay in memory and are not written to the file.

@@ -1,11 +1,12 @@
 // Stand-in for the ePMSI web service (not available): a small HTTP server on 127.0.0.1 that
 // takes ePOP3's posts. testlogin.aspx checks the login fields; ePop3Server.aspx checks them too
 // and stores the posted file with its fields. Each answer is "OK", or an error text built from
-// the request. The forms are parsed by System.Net.Http.Formatting (Microsoft.AspNet.WebApi.Client).
+// the request, gzipped when the client asks for it, as a web server does. The forms are parsed by System.Net.Http.Formatting (Microsoft.AspNet.WebApi.Client).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -76,6 +77,16 @@ namespace EpmsiServer
             byte[] bytes = Encoding.UTF8.GetBytes(answer);
             try
             {
+                if ((_context.Request.Headers["Accept-Encoding"] ?? string.Empty).Contains("gzip"))
+                {
+                    MemoryStream compressed = new MemoryStream();
+                    using (GZipStream gzip = new GZipStream(compressed, CompressionMode.Compress))
+                    {
+                        gzip.Write(bytes, 0, bytes.Length);
+                    }
+                    bytes = compressed.ToArray();
+                    _context.Response.AddHeader("Content-Encoding", "gzip");
+                }
                 _context.Response.StatusCode = status;
                 _context.Response.ContentType = "text/plain; charset=utf-8";
                 _context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -27,10 +27,9 @@ e=d[_callStackLevel];MethodBase o=e.GetMethod();MethodInfo t=o as  MethodInfo;if
 if(localObject==null){throw new  DispatcherException(string.Format("Cannot call remote method {0} because object is not initialized.",new object[]{t.Name}));}}
 // Exceptions from the remote or local call are returned rather than thrown, so callers must pass
 // the result through HandleMethodCallResult, which rethrows them. Local calls look the method up
-// by name alone, so an overloaded name such as Add can raise an ambiguity error instead of
-// choosing by parameters.
+// by its name and the calling method's parameter types, so an overload such as Add is chosen.
 if(dispatcher!=null&&connectionId>0&&objectId>0){try{bo=dispatcher.CallServerMethod(connectionId,objectId,t,_parametersValues);
-}catch(Exception ar){bo=ar;}}else{t=localObject.GetType().GetMethod(o.Name);if(t==null){throw new  DispatcherException(string.Format("Cannot call local method {0} because of invalid member for type {1}",new object[]{o.Name,localObject.GetType().Name}));
+}catch(Exception ar){bo=ar;}}else{t=localObject.GetType().GetMethod(o.Name,Array.ConvertAll(o.GetParameters(),p=>p.ParameterType));if(t==null){throw new  DispatcherException(string.Format("Cannot call local method {0} because of invalid member for type {1}",new object[]{o.Name,localObject.GetType().Name}));
 }try{bo=t.Invoke(localObject,_parametersValues);}catch(Exception @as){bo=@as;}}}else{throw new  DispatcherException(string.Format("Cannot determine remote method name because index {0} is out of callstack range",new object[]{_callStackLevel}));
 }return bo;}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]protected
 object CallMethod(Type _type,string _methodName)=>null;[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -200,13 +200,16 @@ namespace Quatevia.ePOP3.Network
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual void InternalSend(ISerializable _dataToSend)
 		{
+			// An acknowledgment is sent from the socket's callback, which a send waiting for its own
+			// acknowledgment needs: it neither waits for that send nor marks the connection.
+			bool acknowledgment = _dataToSend is NetworkPacketAcknowledgment;
 			// Attendre la fin du précédent envoi
-			while (!sendingFile && sending && Connected)
+			while (!acknowledgment && !sendingFile && !BeginSending() && Connected)
 			{
 				DoEvents();
 			}
 
-			if(!sendingFile)
+			if(!sendingFile && !acknowledgment)
 			{
 				sending = true;
 			}
@@ -358,10 +361,26 @@ namespace Quatevia.ePOP3.Network
 			}
 			finally
 			{
-				if(!sendingFile)
+				if(!sendingFile && !acknowledgment)
 				{
 					sending = false;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Marks the connection as sending unless it already is: one thread at a time passes.
+		/// </summary>
+		private bool BeginSending()
+		{
+			lock(sendedQueue)
+			{
+				if(sending)
+				{
+					return false;
+				}
+				sending = true;
+				return true;
 			}
 		}
 
@@ -389,11 +408,16 @@ namespace Quatevia.ePOP3.Network
 							return;
 						}
 					}
-					catch
+					catch(Exception ex)
 					{
 						//-----
-						// Une exception a été levée lors de la lecture des données.
+						// Une exception a été levée lors de la lecture des données : the socket is
+						// broken, so the connection ends with its error.
 						byteRead = 0;
+						if(!closing)
+						{
+							Abort(ex);
+						}
 					}
 
 					//-----
@@ -425,6 +449,8 @@ namespace Quatevia.ePOP3.Network
 								}
 								MemoryStream memoryStream = new MemoryStream(receptionBufferTmp, 0, byteRead, false);
 								BinaryFormatter binaryFormatter = new BinaryFormatter();
+								// Only the types that the messages carry are read.
+								binaryFormatter.Binder = new ReceivedTypesBinder();
 
 								//-----
 								// Désérialisation des données reçues
@@ -545,6 +571,13 @@ namespace Quatevia.ePOP3.Network
 							}
 						}
 					}
+				}
+				catch(Exception ex)
+				{
+					// A message that can't be handled (a file part with no file begun, a file that
+					// can't be written) ends the connection with its error instead of leaving the
+					// socket's thread.
+					Abort(ex);
 				}
 				finally
 				{
@@ -714,6 +747,11 @@ namespace Quatevia.ePOP3.Network
 			{
 				try
 				{
+					// An empty file has no part: its file is made here.
+					if(temporaryFileStream == null)
+					{
+						ReceiveFile(new byte[0], 0);
+					}
 					//-----
 					// On ferme l'accès
 					if(temporaryFileStream != null)
@@ -1162,6 +1200,12 @@ namespace Quatevia.ePOP3.Network
 				//-----
 				// Server/Client : fermeture de la socket
 				SocketShutDown();
+				// A file cut by the close is released.
+				if(temporaryFileStream != null)
+				{
+					temporaryFileStream.Close();
+					temporaryFileStream = null;
+				}
 				//-----
 				// On change le statut de la connexion
 				ConnectionStateChange(NetworkConnectionState.Closed);
@@ -1223,5 +1267,34 @@ namespace Quatevia.ePOP3.Network
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Reads from a peer only this library's types and, from the framework, values, arrays of
+		/// them, files, types and exceptions: any other type in a message refuses the message.
+		/// </summary>
+		private sealed class ReceivedTypesBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, false);
+				if(type == null || !Received(type))
+				{
+					throw new SerializationException(typeName);
+				}
+				return type;
+			}
+
+			private static bool Received(Type _type)
+			{
+				if(_type.IsArray)
+				{
+					return Received(_type.GetElementType());
+				}
+				return _type.Assembly == typeof(NetworkConnection).Assembly || _type.IsPrimitive || _type == typeof(string)
+					|| _type == typeof(decimal) || _type == typeof(DateTime) || _type == typeof(FileInfo)
+					|| (typeof(Exception).IsAssignableFrom(_type) && (_type.Assembly == typeof(object).Assembly || _type.Assembly == typeof(Uri).Assembly))
+					|| _type == typeof(Type) || _type.FullName == "System.UnitySerializationHolder";
+			}
+		}
 	}
 }

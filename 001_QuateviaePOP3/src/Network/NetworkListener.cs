@@ -161,28 +161,35 @@ namespace Quatevia.ePOP3.Network
             if (State == NetworkListenerState.Listening)
             {
                 Socket socket = (Socket)ar.AsyncState;
-                // EndAccept throws if the listening socket has already been closed. The exception
-                // escapes this callback.
-                Socket opened = socket.EndAccept(ar);
-                // Ajoute une connexion si elle n'existe pas déjà
-                NetworkConnection connection = FindOrAddConnection(opened);
-                // Test de l'acceptation de la nouvelle connexion
-                if (ListenerConnectionOpened(connection))
+                // A client that drops at once makes the accept or the greeting throw: that is
+                // logged, and the next accept is posted all the same.
+                try
                 {
-                    connection.Send(new NetworkMessageConnectionAutorization());
+                    Socket opened = socket.EndAccept(ar);
+                    // Ajoute une connexion si elle n'existe pas déjà
+                    NetworkConnection connection = FindOrAddConnection(opened);
+                    // Test de l'acceptation de la nouvelle connexion
+                    if (ListenerConnectionOpened(connection))
+                    {
+                        connection.Send(new NetworkMessageConnectionAutorization());
+                    }
+                    else
+                    {
+                        // The rejection message reaches the client before the close, so it can tell a
+                        // refusal from a network drop.
+                        connection.Send(
+                            new NetworkPacket(
+                            new NetworkMessageConnectionAbort(
+                            new NetworkException(String.Format("Connexion rejetée à partir de {0}", connection.RemoteIPAdress)))));
+                        CloseConnection(connection);
+                        // This removes the rejected connection from the list. Connections are normally
+                        // kept after they close, so that ConnectionById still finds them.
+                        Connections.Remove(connection);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    // The rejection message reaches the client before the close, so it can tell a
-                    // refusal from a network drop.
-                    connection.Send(
-                        new NetworkPacket(
-                        new NetworkMessageConnectionAbort(
-                        new NetworkException(String.Format("Connexion rejetée à partir de {0}", connection.RemoteIPAdress)))));
-                    CloseConnection(connection);
-                    // This removes the rejected connection from the list. Connections are normally
-                    // kept after they close, so that ConnectionById still finds them.
-                    Connections.Remove(connection);
+                    AddEventToLog(new NetworkEvent(NetworkEventType.Exception, "", ex, ""));
                 }
                 // Each accept posts the next one, so clients are accepted one after another and
                 // none are missed while this one is handled.

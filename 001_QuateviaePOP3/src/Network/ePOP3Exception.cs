@@ -28,7 +28,16 @@ namespace Quatevia.ePOP3.Network
         /// <param name="context">le contexte de sérialisation de l'objet</param>
         public UserException (SerializationInfo info, StreamingContext context) : base (info, context)
         {
-            this.m_location = UserExceptionLocation.Unknown;
+            this.m_location = (UserExceptionLocation)info.GetInt32("Location");
+        }
+
+        /// <summary>
+        /// Ecrit l'exception avec sa localisation
+        /// </summary>
+        public override void GetObjectData (SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Location", (int)this.m_location);
         }
  
         /// <summary>

@@ -588,8 +588,9 @@ namespace Quatevia.ePOP3.Network
             }
             else
             {
-                // Compatibilité de la donnée à donner à cette propriété
-                if (property.PropertyType.IsAssignableFrom(_propertyValue.Value.GetType()))
+                // Compatibilité de la donnée à donner à cette propriété : null suits any type that can hold it
+                if (_propertyValue.Value == null ? !property.PropertyType.IsValueType || Nullable.GetUnderlyingType(property.PropertyType) != null
+                    : property.PropertyType.IsAssignableFrom(_propertyValue.Value.GetType()))
                 {
                     if (property.CanWrite)
                     {
@@ -604,7 +605,7 @@ namespace Quatevia.ePOP3.Network
                 {
                     throw new DispatcherException
                         (string.Format(NetworkMsg.DISPATCHER_cannotSetValue_valueType_to_propertyName_onObjectId,
-                                        _propertyValue.Value.ToString(), _propertyHeader.PropertyName, _objectId));
+                                        Convert.ToString(_propertyValue.Value), _propertyHeader.PropertyName, _objectId));
                 }
             }
         }

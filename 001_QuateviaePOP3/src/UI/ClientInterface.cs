@@ -440,8 +440,8 @@ namespace Quatevia.ePOP3.UI
 				}
 
 				/// <summary>
-				/// Maps the current grid row index to the same row of the first table and reads its
-				/// "FILEID". Returns -1 when nothing is bound or selected, or the index is out of
+				/// Reads the "FILEID" of the table row bound to the current grid row, whatever the
+				/// grid's sort. Returns -1 when nothing is bound or selected, or the index is out of
 				/// range.
 				/// </summary>
 				private int SelectedFileId
@@ -455,7 +455,7 @@ namespace Quatevia.ePOP3.UI
 							if (dt != null && basketDataGridVw.CurrentRow != null 
 								&& basketDataGridVw.CurrentRow.Index >= 0 && basketDataGridVw.CurrentRow.Index < dt.Rows.Count)
 							{
-								return int.Parse(dt.Rows[basketDataGridVw.CurrentRow.Index]["FILEID"].ToString());
+								return int.Parse(((DataRowView)basketDataGridVw.CurrentRow.DataBoundItem)["FILEID"].ToString());
 							}
 						}
 

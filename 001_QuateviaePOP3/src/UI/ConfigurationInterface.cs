@@ -706,7 +706,8 @@ namespace Quatevia.ePOP3.UI
             // this panel.
             System.Net.WebRequest.DefaultWebProxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
             System.Net.IWebProxy _proxy_setting = System.Net.WebRequest.GetSystemWebProxy();
-            if (_proxy_setting != null)
+            // Without a system proxy the address is bypassed, and GetProxy would return it.
+            if (_proxy_setting != null && !_proxy_setting.IsBypassed(new Uri("http://www.proxycheck.example")))
             {
                 Uri _system_proxy = _proxy_setting.GetProxy(new Uri("http://www.proxycheck.example"));
 

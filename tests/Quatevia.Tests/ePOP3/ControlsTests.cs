@@ -30,10 +30,11 @@ namespace Quatevia.Tests.ePOP3
                 Assert.Equal(new[] { "1|123456789|2026/03|" + premier, "2|987654321|2026/04|" + second },
                     grille.Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))));
 
-                // "Retirer" on the chosen row, confirmed.
+                // "Retirer" on the chosen row of the grid sorted by its header, confirmed.
+                grille.Sort(grille.Columns[0], ListSortDirection.Descending);
                 grille.CurrentCell = grille.Rows[0].Cells[0];
                 Dialogs.Answer(() => Dialogs.Click(client, "suppressionButton"), DialogResult.Yes);
-                Assert.Equal(new object[] { "2" }, grille.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                Assert.Equal(new object[] { "1" }, grille.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
 
                 string envoi = Path.Combine(dossier, "envoi");
                 Directory.CreateDirectory(envoi);
@@ -45,7 +46,7 @@ namespace Quatevia.Tests.ePOP3
                 {
                     // The generated folder is then opened with the shell, which this machine lacks.
                 }
-                Assert.Equal(new[] { "987654321.RSS.2026.4.pop" }, Directory.GetFiles(envoi).Select(Path.GetFileName));
+                Assert.Equal(new[] { "123456789.RSS.2026.3.pop" }, Directory.GetFiles(envoi).Select(Path.GetFileName));
 
                 Dialogs.Answer(() => Dialogs.Click(client, "connectionButton"), DialogResult.Yes);
                 Assert.Equal(0, grille.Rows.Count);
@@ -96,6 +97,12 @@ namespace Quatevia.Tests.ePOP3
                 Assert.Equal(new object[] { false, "127.0.0.1", 4000, true, "proxy.local", 8080, true, "pu", "proxy-secret", "eu", "epmsi-secret", "http://127.0.0.1:8099/", true },
                     new object[] { relue.DirectConnect, relue.EpopServerIP, relue.EpopServerPort, relue.UseProxy, relue.ProxyHost, relue.ProxyPort,
                         relue.UseProxyAutentification, relue.ProxyUser, relue.ProxyPassword, relue.EpmsiUser, relue.EpmsiPassword, relue.EpmsiURL, relue.EncryptTransmission });
+
+                // Detecting the proxy, shown with the web service, on a machine that has none leaves it unticked and empty.
+                Dialogs.Field<RadioButton>(configuration, "rbWebService").Checked = true;
+                Dialogs.Click(configuration, "btnDetectProxy");
+                Assert.False(Dialogs.Field<CheckBox>(configuration, "cbControlProxy").Checked);
+                Assert.Equal(string.Empty, Dialogs.Field<TextBox>(configuration, "txProxyAddress").Text);
                 fenetre.Close();
             }
         }

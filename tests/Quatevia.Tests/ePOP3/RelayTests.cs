@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Quatevia.ePOP3;
 using Quatevia.ePOP3.Network;
 using Quatevia.ePOP3.UI;
@@ -51,6 +52,50 @@ namespace Quatevia.Tests.ePOP3
                 }
                 Assert.Equal(2, Directory.GetFiles(recus, "*.fields.txt").Length);
             }
+        }
+
+        /// <summary>A proxy over a local object, as NetworkClientProxy allows.</summary>
+        private class LocalTransmitter : NetworkClientProxy
+        {
+            public LocalTransmitter() : base(new BasketTransmitter()) { }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Add(string name, string value) => HandleMethodCallResult(CallCurrentMethod(new object[] { name, value }), null);
+        }
+
+        [Fact]
+        public void AnEmptyFileAndANullPropertyGoThroughAndALocalProxyCallsTheOverload()
+        {
+            string url, recus;
+            int port;
+            using (TransmissionTests.Server(out url, out recus))
+            using (NetworkServerDispatcher relais = Relay(url, out port))
+            {
+                string dossier = BasketTests.NewFolder();
+                string vide = Path.Combine(dossier, "vide.pop");
+                File.WriteAllBytes(vide, new byte[0]);
+                Basket panier = new Basket(dossier);
+                panier.Connect("127.0.0.1", port, "medecin", "secret", false);
+                try
+                {
+                    IBasketTransmitterInterface transmetteur = Dialogs.Field<BasketTransmitterProxy>(panier, "_tpx");
+                    transmetteur.Add("EpmsiLogin", "medecin");
+                    transmetteur.Add("EpmsiPassword", "secret");
+                    transmetteur.Add("NomFichier", new FileInfo(vide));
+                    Assert.Equal("OK", transmetteur.TransmitData(false));
+                    Assert.Equal(0, new FileInfo(Directory.GetFiles(recus, "*vide.pop").Single()).Length);
+
+                    NetworkServerInstanciatedObject objet = relais.InstanciatedObjects.Single();
+                    relais.CallPropertySet(relais.Listener.Connections.Single().Id, objet.ObjectId,
+                        new NetworkMessagePropertyHeader(objet.ObjectId, "Url", typeof(string)), new NetworkMessageValue(null));
+                    Assert.Null(((BasketTransmitter)objet.InstanciatedObject).Url);
+                }
+                finally
+                {
+                    panier.Disconnect();
+                }
+            }
+            new LocalTransmitter().Add("Commentaire", "local");
         }
 
         [Fact]
