@@ -63,6 +63,7 @@ namespace Quatevia.Tests
             {
                 fenetre.Show();
                 List<long> nums = Preparer(dossier);
+                ImportTests.Scalaire("INSERT INTO PARAMETRES (CLE, VAL) VALUES (@p0, @p1)", "AUTRE", "valeur");
                 Exporter();
 
                 // The .dat file: the signed header, then the two ticked patients in the code's field order.
@@ -90,6 +91,7 @@ namespace Quatevia.Tests
                 Assert.True(ExportLimits.ExportLimitChecker.CheckExportLimits());
                 Assert.Equal(2, Moteur.EntierNbPatExportes);
                 Assert.Equal("2", Moteur.ChaineNumPeriode);
+                Assert.Equal("valeur", ImportTests.Scalaire("SELECT VAL FROM PARAMETRES WHERE CLE = @p0", "AUTRE"));
                 Assert.Equal(1L, ImportTests.Scalaire("SELECT RafraichissementInd FROM PARAMETRES"));
 
                 // The two backup archives, listed by the multi-FINESS window; the newer holds the base.

@@ -102,6 +102,11 @@ namespace Quatevia.Tests
                     f.Close();
                     return true;
                 });
+
+                // An emptied period table gets its four periods again.
+                ImportTests.Scalaire("DELETE FROM PERIODES");
+                Assert.True(GestionPeriodes.PeriodeEnCours());
+                Assert.Equal(4L, ImportTests.Scalaire("SELECT COUNT(*) FROM PERIODES"));
                 fenetre.Close();
             }
         }

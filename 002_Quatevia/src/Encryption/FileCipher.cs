@@ -118,23 +118,32 @@ namespace Encryption
             // création du flux en sortie
             CryptoStream cs = new CryptoStream(fsOut, icrypt, CryptoStreamMode.Write);
 
-            // ouverture du fichier en entrée
-            FileStream fs = new FileStream(fichierentree, FileMode.OpenOrCreate);
-
-            // lecture du fichier crypté et écriture des données déchiffrées en entrée
-            int p;
-            // Bytes written to the CryptoStream come out decrypted into fsOut.
-            while ((p = fs.ReadByte()) != -1)
+            // ouverture du fichier en entrée : a missing file is an error, not an empty input
+            FileStream fs = null;
+            try
             {
-                cs.WriteByte((byte)p);
-            }
+                fs = new FileStream(fichierentree, FileMode.Open);
 
-            // fermeture des flux
-            cs.Close();
-            // The CryptoStream has already been closed above, which flushes the last block and
-            // strips the padding. A wrong key or corrupt input can throw there.
-            fs.Close();
-            fsOut.Close();
+                // lecture du fichier crypté et écriture des données déchiffrées en entrée
+                int p;
+                // Bytes written to the CryptoStream come out decrypted into fsOut.
+                while ((p = fs.ReadByte()) != -1)
+                {
+                    cs.WriteByte((byte)p);
+                }
+
+                // fermeture des flux
+                cs.Close();
+            }
+            finally
+            {
+                // The CryptoStream has already been closed above, which flushes the last block and
+                // strips the padding. A wrong key or corrupt input can throw there, and the files
+                // are closed all the same.
+                if (fs != null)
+                    fs.Close();
+                fsOut.Close();
+            }
         }
     }
 }

@@ -40,11 +40,12 @@ namespace PatientExport
                     // NbPatients.
                     Moteur.EntierNbPatDernierExport++;
                 }
-                // supprime la dernière virgule
-                WHERE = WHERE.Substring(0, WHERE.Length - 1);
+                // supprime la dernière virgule, s'il y a des patients
+                if (WHERE.Length > 0)
+                    WHERE = WHERE.Substring(0, WHERE.Length - 1);
 
                 // mise a jour de l'attribut dernier export pour les patients dont le fichier vient d'être généré
-                myCmd1c.CommandText = "UPDATE ( select *, datetime('now', 'localtime') from Etab)" +
+                myCmd1c.CommandText = "UPDATE Etab SET DateDernierExport = datetime('now', 'localtime')" +
                                       " WHERE NoPatient in (" + WHERE + ");";
                 myCmd1c.ExecuteNonQuery();
                 return true;

@@ -37,9 +37,8 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 				o = i.CreateCommand();
 				o.CommandText = "SELECT COUNT(*) FROM PERIODES";
 				s = o.ExecuteScalar().ToString();
-				// COUNT(*) returns a number, so this branch seeding the four configured periods
-				// runs only when the scalar converts to an empty string.
-				if (s == string.Empty)
+				// COUNT(*) returns a number: an empty table, "0", gets the four configured periods.
+				if (s == "0")
 				{
 					Moteur.ChainesPeriodes.Add("1", Moteur.ChainesPeriodesConfig["1"]);
 					Moteur.ChainesPeriodes.Add("2", Moteur.ChainesPeriodesConfig["2"]);
@@ -72,9 +71,10 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 				// The current period number is read from the PERIODEENC parameter row.
 				o.CommandText = "SELECT VAL FROM PARAMETRES WHERE CLE='PERIODEENC'";
 				Moteur.ChaineNumPeriode = o.ExecuteScalar().ToString();
-				// The value is parsed only so that a non-numeric setting throws and is reported
-				// through the catch below.
-				int.Parse(o.ExecuteScalar().ToString());
+				// A set value is parsed only so that a non-numeric setting throws and is reported
+				// through the catch below; an empty one is handled next.
+				if (Moteur.ChaineNumPeriode != string.Empty)
+					int.Parse(Moteur.ChaineNumPeriode);
 				if (Moteur.ChaineNumPeriode == string.Empty)
 				{
 					p = i.CreateCommand();
@@ -177,9 +177,9 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 				i = new SQLiteConnection(p);
 				i.Open();
 				o = i.CreateCommand();
-				// The update has no WHERE clause, so every row of PARAMETRES gets this value: the
-				// period after the one just exported, the last period staying the last.
-				o.CommandText = "UPDATE PARAMETRES SET VAL=@val";
+				// The current period's row gets the period after the one just exported, the last
+				// period staying the last.
+				o.CommandText = "UPDATE PARAMETRES SET VAL=@val WHERE CLE='PERIODEENC'";
 				o.Parameters.AddWithValue("@val", Math.Min(int.Parse(Moteur.ChaineNumPeriode) + 1, 4).ToString());
 				o.ExecuteNonQuery();
 				return true;

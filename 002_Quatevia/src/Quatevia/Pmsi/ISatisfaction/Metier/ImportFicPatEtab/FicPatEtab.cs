@@ -137,13 +137,13 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab
                 string ChaineDateAJourLog = dateAJourLog.ToString(longDate);
 
                 sw.WriteLine("{0}", "Rapport de traitement au " + ChaineDateAJourLog + Environment.NewLine);
-                sw.WriteLine("{0}", "Fichier à traiter : ");
+                sw.WriteLine("{0}", "Fichier à traiter : " + Moteur.FicPatientsEtab);
                 sw.WriteLine("{0}", "Le nombre de lignes lues est : " + Moteur.EntierNbLigLuesFicPatEtab);
                 sw.WriteLine("{0}", "Le nombre de patients importés avec succès est : " + Moteur.EntierNbPatImportes);
                 // Errors are counted as lines read minus patients imported. Blank and malformed
                 // lines are included in that count.
                 sw.WriteLine("{0}", "Le nombre de patients en erreur est : " + (Moteur.EntierNbLigLuesFicPatEtab  - Moteur.EntierNbPatImportes));
-                sw.WriteLine("{0}", Environment.NewLine + "Détails des erreurs dans le fichier suivant : ");
+                sw.WriteLine("{0}", Environment.NewLine + "Détails des erreurs dans le fichier suivant : " + Moteur.FicPatientsEtabImportErr);
 
                 //--- Ecrire le log d'erreur
                 sw1 = new StreamWriter(Moteur.FicPatientsEtabImportErr, false, System.Text.Encoding.Default);

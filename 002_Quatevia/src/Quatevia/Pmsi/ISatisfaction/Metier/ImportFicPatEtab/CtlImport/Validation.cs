@@ -284,6 +284,10 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
                     "#non valorisé;";
                 dateEntreeErronee = true;
             }
+            else if (EstDateValide(pat.DateEntree) && !EstDateValide(pat.DateSortie))
+            {
+                // A valid entry date with a wrong exit date: rule 25 reports the exit date.
+            }
             else if (EstDateValide(pat.DateSortie) && EstDateValide(pat.DateEntree))
             {
                 //convert to dd/mm/yyyy
