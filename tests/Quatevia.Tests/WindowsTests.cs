@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using Quatevia.Pmsi.Commun.Ini;
 using Quatevia.Pmsi.ISatisfaction.Metier;
 using Quatevia.Pmsi.ISatisfaction.UI;
@@ -99,6 +101,17 @@ namespace Quatevia.Tests
                     ComboBox_Grise periodes = Dialogs.Field<ComboBox_Grise>(f, "cbPeriodes");
                     periodes.SelectedIndex = 0;
                     Assert.Equal(2, periodes.SelectedIndex);
+                    // The wheel up onto them, with no period to take beyond, keeps the current one.
+                    typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(periodes, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120) });
+                    periodes.SelectedIndex = 1;
+                    Assert.Equal(2, periodes.SelectedIndex);
+                    // Its edit area, drawn with no period chosen, stays empty.
+                    using (Bitmap image = new Bitmap(100, 20))
+                    using (Graphics dessin = Graphics.FromImage(image))
+                    {
+                        typeof(ComboBox).GetMethod("OnDrawItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(periodes,
+                            new object[] { new DrawItemEventArgs(dessin, periodes.Font, new Rectangle(0, 0, 100, 20), -1, DrawItemState.None) });
+                    }
                     f.Close();
                     return true;
                 });
@@ -119,6 +132,7 @@ namespace Quatevia.Tests
             {
                 fenetre.Show();
                 ExportTests.Preparer(dossier);
+                ImportTests.Scalaire("UPDATE Questionnaires SET familyname = @p0", "X;\"Y\"");
                 string nombre = null;
                 Dialogs.Answer(() => Dialogs.Click(fenetre, "button2"), handler: f =>
                 {
@@ -133,8 +147,9 @@ namespace Quatevia.Tests
                 string[] csv = File.ReadAllLines(Path.Combine(dossier, "ListeQuestionnairesAExporter.csv"));
                 Assert.Equal(4, csv.Length);
                 Assert.StartsWith("familyname;firstname;patientid;", csv[0]);
-                Assert.Equal(csv[0].Count(c => c == ';'), csv[1].Count(c => c == ';'));
-                Assert.StartsWith("X;;;", csv[1]);
+                // The name holding the separator and quotes is one quoted field.
+                Assert.StartsWith("\"X;\"\"Y\"\"\";;;", csv[1]);
+                Assert.Equal(csv[0].Count(c => c == ';'), csv[1].Substring("\"X;\"\"Y\"\"\"".Length).Count(c => c == ';'));
                 fenetre.Close();
             }
         }
@@ -175,6 +190,24 @@ namespace Quatevia.Tests
                 Assert.Contains(messages, m => m.Contains("Le finess " + ImportTests.Finess + " a été recharger comme finess actif."));
                 Assert.Equal(3L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES"));
                 Assert.Equal(ImportTests.Finess, new IniFile(Moteur.FichierIniISatisfaction).Lit("general", "nofiness"));
+
+                // A backup without the base where the restore looks for it leaves the current base.
+                string sauvegarde = Path.Combine(Rep.Sauvegarde.Replace('\\', Path.DirectorySeparatorChar), "333333333_P01_20260101000000_ISatis-Sauvegarde_detail_out.zip");
+                new FastZip().CreateZip(sauvegarde, Directory.CreateDirectory(Path.Combine(dossier, "vide")).FullName, false, null);
+                messages = Dialogs.Answer(() => Dialogs.Click(fenetre, "menuStripMultiFiness"), handler: f =>
+                {
+                    if (!(f is MultiFiness)) { return false; }
+                    DataGridView grille = Dialogs.Field<DataGridView>(f, "dgFiness");
+                    DataGridViewRow vide = grille.Rows.Cast<DataGridViewRow>().Single(l => (string)l.Cells["noFiness"].Value == "333333333");
+                    grille.CurrentCell = vide.Cells[0];
+                    grille.ClearSelection();
+                    vide.Selected = true;
+                    Dialogs.Click(f, "btnRecupSauv");
+                    f.Close();
+                    return true;
+                });
+                Assert.Contains(messages, m => m.Contains("Une erreur est survenue lors du chargement des données du 333333333"));
+                Assert.Equal(3L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES"));
                 fenetre.Close();
             }
         }
@@ -191,7 +224,7 @@ namespace Quatevia.Tests
                 // The FINESS list is encrypted with hidden strings: taken as read, as in the import.
                 Moteur.FinessISatis.Add("111111111", 2);
 
-                foreach (string finess in new[] { ImportTests.Finess, "111111111" })
+                foreach (string finess in new[] { ImportTests.Finess, "222222222", "111111111" })
                 {
                     List<string> messages = Dialogs.Answer(() => Dialogs.Click(fenetre, "menuStripMultiFiness"), handler: f =>
                     {
@@ -204,6 +237,12 @@ namespace Quatevia.Tests
                     if (finess == ImportTests.Finess)
                     {
                         Assert.Contains(messages, m => m.Contains("Il n'est pas possible de supprimer les informations si le no FINESS a une sauvegarde."));
+                        Assert.Equal(3L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES"));
+                    }
+                    else if (finess == "222222222")
+                    {
+                        // Refused by the FINESS check: the active FINESS stays.
+                        Assert.Equal(ImportTests.Finess, Moteur.ChaineNoFiness);
                         Assert.Equal(3L, ImportTests.Scalaire("SELECT COUNT(*) FROM PATIENTS_IMPORTES"));
                     }
                     else

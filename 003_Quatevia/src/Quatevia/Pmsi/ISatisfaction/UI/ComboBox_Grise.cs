@@ -162,6 +162,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
     {
       // Index de l'élément à dessiner
       _CurrentIndex = e.Index;
+      // The edit area with no entry selected (index -1) has no text to draw.
+      if (_CurrentIndex < 0)
+        return;
 
       // SI l'index ne fait pas parti de ceux grisés ...
       if (_ListHiddenIndexes.IndexOf(_CurrentIndex) < 0)
@@ -182,12 +185,13 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
       }
 
       // Hack: Nécessaire en l'état sinon le texte s'affiche à l'extremité gauche de la ComboBox
-      e.Graphics.DrawString(
-        Items[_CurrentIndex].ToString(),
-        _CurrentFont, new SolidBrush(_CurrentColor),
-        e.Bounds.Height - 16,
-        e.Bounds.Y
-      );
+      using (SolidBrush brush = new SolidBrush(_CurrentColor))
+        e.Graphics.DrawString(
+          Items[_CurrentIndex].ToString(),
+          _CurrentFont, brush,
+          e.Bounds.Height - 16,
+          e.Bounds.Y
+        );
     }
 
     /// <summary>
@@ -196,7 +200,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
     private void ComboBox_FontChanged(object sender, EventArgs e)
     {
       // The italic font is rebuilt on every font change so greyed entries keep the same family and
-      // size as the others.
+      // size as the others; the previous one is released.
+      _GreyFont.Dispose();
       _GreyFont = new Font(
         Font.FontFamily,
         Font.Size,
@@ -220,15 +225,17 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         {
           // Recherche de l'élément suivant
           int i = 0;
-          // Scanning starts one step past the greyed entry in the wheel direction; the loop stops
-          // at either end of the list, leaving the greyed entry selected if no enabled entry lies
-          // beyond it.
+          // Scanning starts one step past the greyed entry in the wheel direction; at either end
+          // of the list, with no enabled entry beyond it, the last selection comes back.
           index += _MoveDirection;
           while (i < Items.Count)
           {
             // Si on a atteint les bornes de la liste: ON SORT
             if (index < 0 || index >= Items.Count)
+            {
+              index = SelectedIndex = _LastIndex;
               break;
+            }
             // SI l'élément est valide: ON SORT
             if (_ListHiddenIndexes.IndexOf(index) < 0)
             {

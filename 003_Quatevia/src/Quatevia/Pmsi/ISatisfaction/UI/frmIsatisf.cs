@@ -873,6 +873,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             }
             finally
             {
+                if (cmd != null)
+                    cmd.Dispose();
                 dbcon.Close();
                 Cursor.Current = Cursors.Default;
             }
@@ -1085,8 +1087,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             Assembly assembly = base.GetType().Assembly;
             string name = @Application.ProductName.Trim();
             Moteur.ChaineVersion = assembly.GetName().Version.ToString();
-            // The closing parenthesis is not added here.
-            return string.Concat(name, @" (version :", Moteur.ChaineVersion);
+            return string.Concat(name, @" (version :", Moteur.ChaineVersion, ")");
         }
 
         private void btnParamPeriodesClick(object sender, EventArgs e)

@@ -261,7 +261,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
             string noFiness = string.Empty;
             string message;
             // The delete path continues only when the text box holds something. The number typed
-            // is stored in Moteur before any of the checks below run.
+            // is stored in Moteur before any of the checks below run, and the active one comes
+            // back when a check refuses it.
+            string finessActif = Moteur.ChaineNoFiness;
             if (this.textBoxNoFiness.Text != "" || this.textBoxNoFiness.Text != string.Empty)
             {
                 Moteur.ChaineNoFiness = this.textBoxNoFiness.Text;
@@ -281,6 +283,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
                     noFiness = nomFichierZip.Substring(nomFichierZip.LastIndexOf(@"\") + 1).Substring(0, 9);
                     if (noFiness == Moteur.ChaineNoFiness)
                     {
+                        Moteur.ChaineNoFiness = finessActif;
                         message = "Il n'est pas possible de supprimer les informations si le no FINESS a une sauvegarde. Supprimer la sauvegarde de ce FINESS avant.";
                         MessageBox.Show(message, Constantes.AppCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
@@ -290,7 +293,10 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
             // The remaining steps, which write the ini, delete the database and reinitialise, run
             // only if ControlFINESS accepts the number now held in Moteur.ChaineNoFiness.
             if (!Moteur.ControlFINESS())
+            {
+                Moteur.ChaineNoFiness = finessActif;
                 return;
+            }
 
             //Il faut changer les infos du fichier .ini
             IniFile ini = new IniFile(Moteur.FichierIniISatisfaction);
@@ -338,8 +344,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
                             // 3-character period, name the subfolder that Unzip creates inside
                             // Rep.Wks.
                             noFiness9 = noFiness.Substring(0, 13);
-                            //Le fichier peut déjà exister
-                            File.Delete(Rep.Bd + @"\" + Constantes.DbaseSqlite);
+                            //Le fichier peut déjà exister : it is deleted only when the saved base is there to replace it
+                            if (File.Exists(Rep.Wks + @"\" + noFiness9 + @"\" + Constantes.DbaseSqlite))
+                                File.Delete(Rep.Bd + @"\" + Constantes.DbaseSqlite);
                             //wks : répertoire de travail complet
                             //noFiness9 = nom du sous dossier
                             File.Copy(Rep.Wks + @"\" + noFiness9 + @"\" + Constantes.DbaseSqlite, Rep.Bd + @"\" + Constantes.DbaseSqlite);

@@ -216,9 +216,16 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
 				{
 					// A DBNull value becomes an empty field; the separator is still written so
 					// columns stay aligned.
+					// A value holding the separator, a quote or a line break is quoted, its quotes
+					// doubled, so fields and rows stay whole.
 					if (!Convert.IsDBNull(row[j]))
 					{
-						streamWriter.Write(row[j].ToString());
+						string valeur = row[j].ToString();
+						if (valeur.IndexOfAny(new[] { ';', '"', '\r', '\n' }) >= 0)
+						{
+							valeur = "\"" + valeur.Replace("\"", "\"\"") + "\"";
+						}
+						streamWriter.Write(valeur);
 					}
 					if (j < count - 1)
 					{
