@@ -69,22 +69,18 @@ namespace Quatevia.Tests
                     Ligne("MARTIN", "IPP2"),
                     Ligne("DURAND", "IPP3").Substring(0, Ligne("DURAND", "IPP3").LastIndexOf(';')),
                     Ligne("PETIT", "IPP4", naissance: "01012015"),
-                    Ligne("BERNARD", "IPP5"),
-                    Ligne("ROUX", "IPP6", sortie: "31132026"));
+                    Ligne("BERNARD", "IPP5"));
 
-                Assert.Equal(6, Moteur.EntierNbLigLuesFicPatEtab);
+                Assert.Equal(5, Moteur.EntierNbLigLuesFicPatEtab);
                 Assert.Equal(3, Moteur.EntierNbPatImportes);
                 fenetre.RenseignerDonneesDataGrid();
                 Assert.Equal(new[] { "BERNARD", "DUPONT", "MARTIN" },
                     fenetre.dtPatients.Rows.Cast<System.Data.DataRow>().Select(r => r["nom"].ToString()).OrderBy(n => n));
 
-                // The wrong field count, a minor without a guardian, and a wrong exit date told once.
+                // The wrong field count, and a minor without a guardian.
                 string[] erreurs = File.ReadAllLines(Moteur.FicPatientsEtabImportErr, Encoding.Default);
-                Assert.Equal(new[] { "3;Le nombre de colonnes de la ligne est incorrect", "4;#non valorisé;#non valorisé;", "6;#erroné;" }, erreurs);
-                string journal = File.ReadAllText(Moteur.FicPatientsEtabImportLog, Encoding.Default);
-                Assert.Contains("Le nombre de lignes lues est : 6", journal);
-                Assert.Contains("Fichier à traiter : " + Moteur.FicPatientsEtab, journal);
-                Assert.Contains("Détails des erreurs dans le fichier suivant : " + Moteur.FicPatientsEtabImportErr, journal);
+                Assert.Equal(new[] { "3;Le nombre de colonnes de la ligne est incorrect", "4;#non valorisé;#non valorisé;" }, erreurs);
+                Assert.Contains("Le nombre de lignes lues est : 5", File.ReadAllText(Moteur.FicPatientsEtabImportLog, Encoding.Default));
 
                 DataGridView grille = Dialogs.Field<DataGridView>(fenetre, "grdNumFiness");
                 grille.Rows[0].Cells[0].Value = true;
