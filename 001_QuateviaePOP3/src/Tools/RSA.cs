@@ -17,10 +17,13 @@ namespace Quatevia.ePOP3.Tools
         private readonly RSACryptoServiceProvider rsa;
         private readonly byte[] sessionKey;
 
-        /// <summary>A new key pair with a new session key.</summary>
+        /// <summary>
+        /// A new key pair, of the platform's default size, with a new session key. A peer waits
+        /// 5 seconds for the key exchange, and Mono takes up to that to make a 2048-bit key.
+        /// </summary>
         public RSA()
         {
-            rsa = new RSACryptoServiceProvider(2048);
+            rsa = new RSACryptoServiceProvider();
             sessionKey = new byte[32];
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())
             {
