@@ -246,9 +246,9 @@ namespace Quatevia.ePOP3.Network
 								FileInfo fileSource = null;
 								bool asMessage = false;
 
-								if((object)_dataToSend is FileInfo)
+								if(_dataToSend is FileInfo)
 								{
-									fileSource = (object)_dataToSend as FileInfo;
+									fileSource = _dataToSend as FileInfo;
 								}
 								else if(_dataToSend is NetworkMessageValue && (_dataToSend as NetworkMessageValue).Value is FileInfo)
 								{
