@@ -7,14 +7,14 @@ namespace IndexSelection
     class IndexSelector
     {
         /// <summary>
-        /// Returns i values from lof at randomly picked positions. Each position returned by
-        /// PickDistinctRandoms is used as an index, so it must be below lof.Count.
+        /// Returns quantity values from values at randomly picked positions. Each position returned by
+        /// PickDistinctRandoms is used as an index, so it must be below values.Count.
         /// </summary>
-        public static List<int> SelectIndexes(List<int> lof, int i)
+        public static List<int> SelectIndexes(List<int> values, int quantity)
         {
             List<int> resultat = new List<int>();
-            List<int> indexTires = LOTAS.UtilsLoTas.PickDistinctRandoms(i, lof.Count).ToList<int>();
-            resultat.AddRange(indexTires.Select(x => lof[x]).ToList<int>());
+            List<int> indexTires = LOTAS.UtilsLoTas.PickDistinctRandoms(quantity, values.Count).ToList<int>();
+            resultat.AddRange(indexTires.Select(x => values[x]).ToList<int>());
             return resultat;
         }
     }

@@ -18,78 +18,78 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool PeriodeEnCours()
 		{
-			SQLiteConnection i = null;
-			SQLiteCommand o = null;
-			SQLiteCommand p = null;
+			SQLiteConnection connection = null;
+			SQLiteCommand command = null;
+			SQLiteCommand catalogCommand = null;
 			Moteur.ChaineNumPeriode = string.Empty;
-			string s = string.Empty;
+			string nbPeriodes = string.Empty;
 			// The period table is rebuilt on every call, so keys added earlier do not raise
 			// duplicate-key errors.
 			Moteur.ChainesPeriodes = new Hashtable();
-			string @as = string.Empty;
-			string bf = string.Empty;
-			SQLiteDataReader bg = null;
+			string valeur = string.Empty;
+			string cle = string.Empty;
+			SQLiteDataReader reader = null;
 			try
 			{
-				string bh = "Data Source=" + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + ";Version=3;";
-				i = new SQLiteConnection(bh);
-				i.Open();
-				o = i.CreateCommand();
-				o.CommandText = "SELECT COUNT(*) FROM PERIODES";
-				s = o.ExecuteScalar().ToString();
+				string connectionString = "Data Source=" + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + ";Version=3;";
+				connection = new SQLiteConnection(connectionString);
+				connection.Open();
+				command = connection.CreateCommand();
+				command.CommandText = "SELECT COUNT(*) FROM PERIODES";
+				nbPeriodes = command.ExecuteScalar().ToString();
 				// COUNT(*) returns a number: an empty table, "0", gets the four configured periods.
-				if (s == "0")
+				if (nbPeriodes == "0")
 				{
 					Moteur.ChainesPeriodes.Add("1", Moteur.ChainesPeriodesConfig["1"]);
 					Moteur.ChainesPeriodes.Add("2", Moteur.ChainesPeriodesConfig["2"]);
 					Moteur.ChainesPeriodes.Add("3", Moteur.ChainesPeriodesConfig["3"]);
 					Moteur.ChainesPeriodes.Add("4", Moteur.ChainesPeriodesConfig["4"]);
-					foreach (DictionaryEntry bi in Moteur.ChainesPeriodes)
+					foreach (DictionaryEntry entry in Moteur.ChainesPeriodes)
 					{
-						bf = Convert.ToString(bi.Key);
-						@as = Convert.ToString(bi.Value);
-						o.CommandText = "INSERT INTO PERIODES VALUES (@cle,@valeur);";
-						o.Parameters.Clear();
-						o.Parameters.AddWithValue("@cle", bf);
-						o.Parameters.AddWithValue("@valeur", @as);
-						o.ExecuteNonQuery();
+						cle = Convert.ToString(entry.Key);
+						valeur = Convert.ToString(entry.Value);
+						command.CommandText = "INSERT INTO PERIODES VALUES (@cle,@valeur);";
+						command.Parameters.Clear();
+						command.Parameters.AddWithValue("@cle", cle);
+						command.Parameters.AddWithValue("@valeur", valeur);
+						command.ExecuteNonQuery();
 					}
-					o.Parameters.Clear();
+					command.Parameters.Clear();
 				}
 				else
 				{
-					o.CommandText = "SELECT LIBELLE,NUM FROM PERIODES";
-					bg = o.ExecuteReader();
-					while (bg.Read())
+					command.CommandText = "SELECT LIBELLE,NUM FROM PERIODES";
+					reader = command.ExecuteReader();
+					while (reader.Read())
 					{
 						// Keys are the LIBELLE column and values the NUM column; a repeated
 						// LIBELLE makes Hashtable.Add throw and lands in the catch.
-						Moteur.ChainesPeriodes.Add(bg[0].ToString(), bg[1].ToString());
+						Moteur.ChainesPeriodes.Add(reader[0].ToString(), reader[1].ToString());
 					}
-					bg.Close();
+					reader.Close();
 				}
 				// The current period number is read from the PERIODEENC parameter row.
-				o.CommandText = "SELECT VAL FROM PARAMETRES WHERE CLE='PERIODEENC'";
-				Moteur.ChaineNumPeriode = o.ExecuteScalar().ToString();
+				command.CommandText = "SELECT VAL FROM PARAMETRES WHERE CLE='PERIODEENC'";
+				Moteur.ChaineNumPeriode = command.ExecuteScalar().ToString();
 				// A set value is parsed only so that a non-numeric setting throws and is reported
 				// through the catch below; an empty one is handled next.
 				if (Moteur.ChaineNumPeriode != string.Empty)
 					int.Parse(Moteur.ChaineNumPeriode);
 				if (Moteur.ChaineNumPeriode == string.Empty)
 				{
-					p = i.CreateCommand();
-					p.CommandText = MessageCatalog.ResourceStrings.HyPgfLMnu(15982);
-					int bj = Convert.ToInt32(p.ExecuteScalar());
+					catalogCommand = connection.CreateCommand();
+					catalogCommand.CommandText = MessageCatalog.ResourceStrings.HyPgfLMnu(15982);
+					int resultatRequete = Convert.ToInt32(catalogCommand.ExecuteScalar());
 					// Fewer than 4 from the catalogued query still allows export without a current
 					// period.
-					if (bj < 4)
+					if (resultatRequete < 4)
 					{
 						Moteur.BoolExportPossible = true;
 						return true;
 					}
 					Moteur.BoolExportPossible = false;
-					string bk = MessageCatalog.ResourceStrings.HyPgfLMnu(16084);
-					MessageBox.Show(bk, MessageCatalog.ResourceStrings.HyPgfLMnu(16324), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					string message = MessageCatalog.ResourceStrings.HyPgfLMnu(16084);
+					MessageBox.Show(message, MessageCatalog.ResourceStrings.HyPgfLMnu(16324), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					return false;
 				}
 				Moteur.BoolExportPossible = true;
@@ -97,30 +97,29 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 			}
 			catch (Exception)
 			{
-				string bl = "Chargement des périodes impossible pour la raison suivante : " + Environment.NewLine + Environment.NewLine + "le serveur de base de données n'est pas disponible ou mal installé";
-				MessageBox.Show(bl, "Erreurs", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-				bool result = false;
-				return result;
+				string message = "Chargement des périodes impossible pour la raison suivante : " + Environment.NewLine + Environment.NewLine + "le serveur de base de données n'est pas disponible ou mal installé";
+				MessageBox.Show(message, "Erreurs", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return false;
 			}
 			finally
 			{
-				if (bg != null)
+				if (reader != null)
 				{
-					bg.Close();
+					reader.Close();
 				}
-				if (o != null)
+				if (command != null)
 				{
-					o.Dispose();
+					command.Dispose();
 				}
-				if (p != null)
+				if (catalogCommand != null)
 				{
-					p.Dispose();
+					catalogCommand.Dispose();
 				}
-				if (i != null)
+				if (connection != null)
 				{
-					if (i.State == ConnectionState.Open)
+					if (connection.State == ConnectionState.Open)
 					{
-						i.Close();
+						connection.Close();
 					}
 				}
 			}
@@ -169,38 +168,38 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool ChangerPeriode()
 		{
-			SQLiteConnection i = null;
-			SQLiteCommand o = null;
+			SQLiteConnection connection = null;
+			SQLiteCommand command = null;
 			try
 			{
-				string p = "Data Source=" + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + ";Version=3;";
-				i = new SQLiteConnection(p);
-				i.Open();
-				o = i.CreateCommand();
-				// The current period's row gets the period after the one just exported, the last
+				string connectionString = "Data Source=" + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + ";Version=3;";
+				connection = new SQLiteConnection(connectionString);
+				connection.Open();
+				command = connection.CreateCommand();
+				// The current period'ex row gets the period after the one just exported, the last
 				// period staying the last.
-				o.CommandText = "UPDATE PARAMETRES SET VAL=@val WHERE CLE='PERIODEENC'";
-				o.Parameters.AddWithValue("@val", Math.Min(int.Parse(Moteur.ChaineNumPeriode) + 1, 4).ToString());
-				o.ExecuteNonQuery();
+				command.CommandText = "UPDATE PARAMETRES SET VAL=@val WHERE CLE='PERIODEENC'";
+				command.Parameters.AddWithValue("@val", Math.Min(int.Parse(Moteur.ChaineNumPeriode) + 1, 4).ToString());
+				command.ExecuteNonQuery();
 				return true;
 			}
-			catch (Exception s)
+			catch (Exception ex)
 			{
-				string @as = string.Format("Anomalie technique détectée : {0}{1}", Environment.NewLine, s.Message);
-				MessageBox.Show(@as, "Import Patients", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				string message = string.Format("Anomalie technique détectée : {0}{1}", Environment.NewLine, ex.Message);
+				MessageBox.Show(message, "Import Patients", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return false;
 			}
 			finally
 			{
-				if (o != null)
+				if (command != null)
 				{
-					o.Dispose();
+					command.Dispose();
 				}
-				if (i != null)
+				if (connection != null)
 				{
-					if (i.State == ConnectionState.Open)
+					if (connection.State == ConnectionState.Open)
 					{
-						i.Close();
+						connection.Close();
 					}
 				}
 			}

@@ -64,16 +64,9 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static DateTime Parse2DateTime(string str2parse)
 		{
-			try
-			{
-				// Same ddMMyyyy input as GetStringFormatDate, parsed with the invariant culture so
-				// the result does not depend on regional settings.
-				return DateTime.ParseExact(string.Format("{0}/{1}/{2}", str2parse.Substring(0, 2), str2parse.Substring(2, 2), str2parse.Substring(4, 4)), DATE_FORMAT, DATE_PROVIDER);
-			}
-			catch
-			{
-				throw;
-			}
+			// Same ddMMyyyy input as GetStringFormatDate, parsed with the invariant culture so
+			// the result does not depend on regional settings.
+			return DateTime.ParseExact(string.Format("{0}/{1}/{2}", str2parse.Substring(0, 2), str2parse.Substring(2, 2), str2parse.Substring(4, 4)), DATE_FORMAT, DATE_PROVIDER);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -130,18 +123,18 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static string PeriodeMin(string p)
+		public static string PeriodeMin(string periode)
 		{
 			// Expects the period text to hold dd/MM/yyyy from index 3 and returns yyyyMMdd, so the
 			// dates compare as strings.
-			return p.Substring(9, 4) + p.Substring(6, 2) + p.Substring(3, 2);
+			return periode.Substring(9, 4) + periode.Substring(6, 2) + periode.Substring(3, 2);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static string PeriodeMax(string p)
+		public static string PeriodeMax(string periode)
 		{
 			// End date is read as dd/MM/yyyy from index 17 and returned as yyyyMMdd.
-			return p.Substring(23, 4) + p.Substring(20, 2) + p.Substring(17, 2);
+			return periode.Substring(23, 4) + periode.Substring(20, 2) + periode.Substring(17, 2);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -398,15 +398,15 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
         /// Expects ddMMyyyy; the DateTime constructor rejects impossible dates such as 31022024.
         /// Short or non-numeric input throws and yields false.
         /// </summary>
-        static Boolean EstDateValide(String i)
+        static Boolean EstDateValide(String date)
         {
             try
             {
-                string s1 = i.Substring(0, 2);
-                string s2 = i.Substring(2, 2);
-                string s3 = i.Substring(4, 4);
+                string jour = date.Substring(0, 2);
+                string mois = date.Substring(2, 2);
+                string annee = date.Substring(4, 4);
 
-                DateTime d1 = new DateTime(Convert.ToInt32(s3), Convert.ToInt32(s2), Convert.ToInt32(s1));
+                new DateTime(Convert.ToInt32(annee), Convert.ToInt32(mois), Convert.ToInt32(jour));
 
                 return true;
             }
@@ -416,13 +416,12 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
             }
         }
 
-        static Boolean EstCodePostalValide(String i)
+        static Boolean EstCodePostalValide(String codePostal)
         {
             try
             {
                 Regex regExp = new Regex(@"^\d{5}$");
-                String stringToCheck = i;
-                Match match = regExp.Match(stringToCheck);
+                Match match = regExp.Match(codePostal);
                 if (match.Success)
                 {
                     return true;
@@ -439,30 +438,29 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier.ImportFicPatEtab.CtlImport
         /// <summary>
         /// True when the value holds only digits and hyphens; an empty string also passes.
         /// </summary>
-        static Boolean EstCiviliteValide(String i)
+        static Boolean EstCiviliteValide(String civilite)
         {
             Regex regExp = new Regex("[^0-9-]");
-            return !regExp.IsMatch(i);
+            return !regExp.IsMatch(civilite);
         }
 
         /// <summary>
         /// Only ASCII letters, digits and hyphens pass; accented letters fail.
         /// </summary>
-        static Boolean EstAlphanumerique(String i)
+        static Boolean EstAlphanumerique(String valeur)
         {
             Regex regExp = new Regex("[^a-zA-Z0-9-]");
-            return !regExp.IsMatch(i);
+            return !regExp.IsMatch(valeur);
         }
 
         /// <summary>
         /// Age in full years from today; one year less when this year's birthday has not yet come.
         /// </summary>
-        static int CalculerAge(DateTime i)
+        static int CalculerAge(DateTime dateNaissance)
         {
-            int n = 0;
-            n = DateTime.Now.Year - i.Year;
-            if (DateTime.Now.Month < i.Month || DateTime.Now.Month == i.Month && DateTime.Now.Day < i.Day) n--;
-            return n;
+            int age = DateTime.Now.Year - dateNaissance.Year;
+            if (DateTime.Now.Month < dateNaissance.Month || DateTime.Now.Month == dateNaissance.Month && DateTime.Now.Day < dateNaissance.Day) age--;
+            return age;
         }
     }
 }
