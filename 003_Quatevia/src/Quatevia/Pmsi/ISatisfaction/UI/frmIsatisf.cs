@@ -82,7 +82,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         public SQLiteDataAdapter daPatients;
         public DataSet dsPatients;
         public DataTable dtPatients;
-        private Dictionary<int, bool> DictCocheCasesGrdAccouchements;
+        private Dictionary<int, bool> DictCocheCasesGrdNumFiness;
         private bool boolChkColGrd;
 
         public frmIsatisf()
@@ -547,9 +547,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             Quatevia.Pmsi.ISatisfaction.Metier.Moteur.BoolExport = false;
             Quatevia.Pmsi.ISatisfaction.Metier.Moteur.BoolListeFINESS = false;
 
-            string s = @"Outil ISATISFACTION";
-            s += Environment.NewLine + @" Client Lourd ";
-            lblInfos.Text = s;
+            string infos = @"Outil ISATISFACTION";
+            infos += Environment.NewLine + @" Client Lourd ";
+            lblInfos.Text = infos;
 
             lblCritSelect.Text = @"Action requise :" + Environment.NewLine;
             lblCritSelect.Text += @"Pour consulter les patients, configurer les paramètres puis importer un fichier patients.";
@@ -599,8 +599,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             }
             if (Moteur.BoolAfficheAideRapide)
             {
-                AideRapide f = new AideRapide();
-                f.ShowDialog(this);
+                AideRapide aideRapide = new AideRapide();
+                aideRapide.ShowDialog(this);
                 fichierIni.Ecrit("FINESS", "BoolAffichePasseRapide", "0");
             }
         }
@@ -757,7 +757,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
                 dtPatients = dsPatients.Tables[0];
                 // Ticks are cleared on every reload. Only rows ticked or unticked after this point
                 // reach ConfirmerExport.
-                this.DictCocheCasesGrdAccouchements = new Dictionary<int, bool>();
+                this.DictCocheCasesGrdNumFiness = new Dictionary<int, bool>();
 
                 grdNumFiness.DataSource = dtPatients;
                 // In virtual mode the check box column is not bound to the table. Its values come
@@ -778,11 +778,11 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
                 this.grdNumFiness.Columns[0].Frozen = true;
                 this.grdNumFiness.Columns[0].DividerWidth = 1;
                 // Only the check box column stays editable. Every data column is made read-only.
-                foreach (DataGridViewColumn tic in grdNumFiness.Columns)
+                foreach (DataGridViewColumn column in grdNumFiness.Columns)
                 {
-                    if (tic.Index != 0)
+                    if (column.Index != 0)
                     {
-                        tic.ReadOnly = true;
+                        column.ReadOnly = true;
                     }
                 }
 
@@ -843,20 +843,20 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
                 // There is one UPDATE per row the user has touched, keyed by the hidden Num value
                 // (epphId). No transaction wraps the loop, so an error part-way leaves the earlier
                 // rows already written.
-                foreach (KeyValuePair<int, bool> entry in DictCocheCasesGrdAccouchements)
+                foreach (KeyValuePair<int, bool> entry in DictCocheCasesGrdNumFiness)
                 {
                     if (entry.Value == true)
                     {
                         cmd.CommandText = "update pt_trans set transmit = 0 where num = @num";
                         cmd.Parameters.Clear();
-                        cmd.Parameters.AddWithValue("@num", Convert.ToInt32(entry.Key));
+                        cmd.Parameters.AddWithValue("@num", entry.Key);
                         cmd.ExecuteNonQuery();
                     }
                     else
                     {
                         cmd.CommandText = "update pt_trans set transmit = 2 where num = @num";
                         cmd.Parameters.Clear();
-                        cmd.Parameters.AddWithValue("@num", Convert.ToInt32(entry.Key));
+                        cmd.Parameters.AddWithValue("@num", entry.Key);
                         cmd.ExecuteNonQuery();
                     }
                 }
@@ -906,9 +906,9 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
 
                     // Remaining quota = maximum allowed − (already exported + this export). For
                     // example, 100 − (40 + 10) = 50.
-                    int zz = (Moteur.EntierNbPatMaxParametres) - (Moteur.EntierNbPatExportes + Moteur.EntierNbPatDernierExport);
+                    int quotaRestant = Moteur.EntierNbPatMaxParametres - (Moteur.EntierNbPatExportes + Moteur.EntierNbPatDernierExport);
 
-                    lblCritSelect.Text = lblCritSelect.Text + "Possibilité d'exporter " + zz;
+                    lblCritSelect.Text = lblCritSelect.Text + "Possibilité d'exporter " + quotaRestant;
 
                     MessageBox.Show("Export institutionnel effectué.", "Fin d'exécution", MessageBoxButtons.OK
                         , MessageBoxIcon.Asterisk);
@@ -967,20 +967,20 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
 
         private void menuConsultExportes_Click(object sender, EventArgs e)
         {
-            HistoExport h = new HistoExport();
-            h.ShowDialog(this);
+            HistoExport histoExport = new HistoExport();
+            histoExport.ShowDialog(this);
         }
 
         private void menuStripMultiFiness_Click(object sender, EventArgs e)
         {
-            MultiFiness z = new MultiFiness();
-            z.ShowDialog(this);
+            MultiFiness multiFiness = new MultiFiness();
+            multiFiness.ShowDialog(this);
         }
 
         private void menuGestionMdp_Click(object sender, EventArgs e)
         {
-            GestionMdp g = new GestionMdp();
-            g.ShowDialog(this);
+            GestionMdp gestionMdp = new GestionMdp();
+            gestionMdp.ShowDialog(this);
         }
 
         private void mnuGuideUtilisateur_Click(object sender, EventArgs e)
@@ -998,8 +998,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
 
         private void mnuAuteurDeveloppeur_Click(object sender, EventArgs e)
         {
-            APropos jj = new APropos();
-            jj.ShowDialog(this);
+            APropos aPropos = new APropos();
+            aPropos.ShowDialog(this);
         }
 
         /// <summary>
@@ -1011,14 +1011,14 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             // Valider / dévalider la ligne (case à cocher)
             if (e.ColumnIndex == 0)
             {
-                int dd = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
-                if (!DictCocheCasesGrdAccouchements.ContainsKey(dd))
+                int num = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
+                if (!DictCocheCasesGrdNumFiness.ContainsKey(num))
                 {
-                    DictCocheCasesGrdAccouchements.Add(dd, (bool)e.Value);
+                    DictCocheCasesGrdNumFiness.Add(num, (bool)e.Value);
                 }
                 else
                 {
-                    DictCocheCasesGrdAccouchements[dd] = (bool)e.Value;
+                    DictCocheCasesGrdNumFiness[num] = (bool)e.Value;
                 }
             }
         }
@@ -1039,8 +1039,8 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             // Valider / dévalider la ligne (case à cocher)
             if (e.ColumnIndex == 0 & e.RowIndex != -1)
             {
-                int dd = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
-                DictCocheCasesGrdAccouchements[dd] = Convert.ToBoolean(grdNumFiness.Rows[e.RowIndex].Cells[0].Value);
+                int num = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
+                DictCocheCasesGrdNumFiness[num] = Convert.ToBoolean(grdNumFiness.Rows[e.RowIndex].Cells[0].Value);
                 AfficherNbPatientsSelectionnes();
             }
         }
@@ -1053,10 +1053,10 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         {
             if (e.ColumnIndex == 0)
             {
-                int dd = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
-                if (DictCocheCasesGrdAccouchements.ContainsKey(dd))
+                int num = Convert.ToInt32(grdNumFiness.Rows[e.RowIndex].Cells["Num"].Value);
+                if (DictCocheCasesGrdNumFiness.ContainsKey(num))
                 {
-                    e.Value = Convert.ToBoolean(DictCocheCasesGrdAccouchements[dd]);
+                    e.Value = DictCocheCasesGrdNumFiness[num];
                 }
                 else
                 {
@@ -1071,15 +1071,15 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         /// </summary>
         void AfficherNbPatientsSelectionnes()
         {
-            int zz = 0;
-            foreach (bool salut in DictCocheCasesGrdAccouchements.Values)
+            int nbCoches = 0;
+            foreach (bool coche in DictCocheCasesGrdNumFiness.Values)
             {
-                if (salut)
+                if (coche)
                 {
-                    zz += 1;
+                    nbCoches += 1;
                 }
             }
-            lblCritSelect.Text = ("Nbr sélectionné  : " + zz.ToString() + " parmi " + grdNumFiness.Rows.Count.ToString());
+            lblCritSelect.Text = "Nbr sélectionné  : " + nbCoches.ToString() + " parmi " + grdNumFiness.Rows.Count.ToString();
         }
 
         public string RenvoiTitreFenetre()
@@ -1092,16 +1092,16 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
 
         private void btnParamPeriodesClick(object sender, EventArgs e)
         {
-            ParamPeriode fp = new ParamPeriode();
-            fp.ShowDialog(this);
+            ParamPeriode paramPeriode = new ParamPeriode();
+            paramPeriode.ShowDialog(this);
             // Repaints the form so period changes made in the dialog show at once.
             this.Refresh();
         }
 
         private void mnuPassRapide_Click(object sender, EventArgs e)
         {
-            AideRapide f = new AideRapide();
-            f.ShowDialog(this);
+            AideRapide aideRapide = new AideRapide();
+            aideRapide.ShowDialog(this);
         }
 
         private void mnuInfosSysteme_Click(object sender, EventArgs e)

@@ -135,13 +135,13 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
             try {
 				// The connection string is built around paramSQLite.baseSQLite, so the database
 				// path comes from that shared setting.
-				string text = ResourceStrings.StringTable.nXAgGhLoS(34008) + paramSQLite.baseSQLite + ResourceStrings.StringTable.nXAgGhLoS(34036);
-				dbconn = new SQLiteConnection(text);
+				string connectionString = ResourceStrings.StringTable.nXAgGhLoS(34008) + paramSQLite.baseSQLite + ResourceStrings.StringTable.nXAgGhLoS(34036);
+				dbconn = new SQLiteConnection(connectionString);
 				dbconn.Open();
-				string text2 = ResourceStrings.StringTable.nXAgGhLoS(34110);
-				text2 += ResourceStrings.StringTable.nXAgGhLoS(34138);
-				text2 += ResourceStrings.StringTable.nXAgGhLoS(34254);
-				this.daExports = new SQLiteDataAdapter(text2, dbconn);
+				string requete = ResourceStrings.StringTable.nXAgGhLoS(34110);
+				requete += ResourceStrings.StringTable.nXAgGhLoS(34138);
+				requete += ResourceStrings.StringTable.nXAgGhLoS(34254);
+				this.daExports = new SQLiteDataAdapter(requete, dbconn);
 				// Reset clears the tables from any earlier fill, so Tables[0] is always the fresh
 				// query result rather than a stale or appended table.
 				this.dsExports.Reset();

@@ -101,31 +101,31 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
 
 		public void RenseignerDonneesDataGrid()
 		{
-			SQLiteConnection sQLiteConnection = null;
-			SQLiteCommand sQLiteCommand = null;
+			SQLiteConnection connection = null;
+			SQLiteCommand command = null;
 			try
 			{
 				string connectionString = "Data Source=" + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + ";";
-				sQLiteConnection = new SQLiteConnection(connectionString);
-				sQLiteConnection.Open();
-				sQLiteCommand = sQLiteConnection.CreateCommand();
-				sQLiteCommand.CommandText = "select count(distinct NUM_ADMISSION) from questionnaires";
+				connection = new SQLiteConnection(connectionString);
+				connection.Open();
+				command = connection.CreateCommand();
+				command.CommandText = "select count(distinct NUM_ADMISSION) from questionnaires";
 				// Counts distinct admissions, not answer rows. When it is zero the method returns
 				// before binding, so the grid keeps any earlier data and the label stays empty.
-				Moteur.EntierNbPatExportes = Convert.ToInt32(sQLiteCommand.ExecuteScalar().ToString());
+				Moteur.EntierNbPatExportes = Convert.ToInt32(command.ExecuteScalar().ToString());
 				if (Moteur.EntierNbPatExportes == 0)
 				{
-					string text = "Il n'y a pas de questionnaire a réaliser, pour ce GHM.";
-					string text2 = "Patients à qui un questionnaire doit être soumis";
-					MessageBox.Show(text, text2, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					string message = "Il n'y a pas de questionnaire a réaliser, pour ce GHM.";
+					string titre = "Patients à qui un questionnaire doit être soumis";
+					MessageBox.Show(message, titre, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					return;
 				}
-				string text3 = "select familyname, firstname, patientid, ucd, employee, questionnaireversion,";
-				text3 += "question_number, answer_value, question_text, answer_item, ";
-				text3 += "answer_text, answer_valeur, answer_id, idQuestionPrecedente, ";
-				text3 = text3 + "question_id, question, answer_item,email, exporte, ghm, chemin, frame,datefin, svid767wf  ";
-				text3 += "from questionnaires ";
-				daPatients = new SQLiteDataAdapter(text3, sQLiteConnection);
+				string requete = "select familyname, firstname, patientid, ucd, employee, questionnaireversion,";
+				requete += "question_number, answer_value, question_text, answer_item, ";
+				requete += "answer_text, answer_valeur, answer_id, idQuestionPrecedente, ";
+				requete = requete + "question_id, question, answer_item,email, exporte, ghm, chemin, frame,datefin, svid767wf  ";
+				requete += "from questionnaires ";
+				daPatients = new SQLiteDataAdapter(requete, connection);
 				// Reset drops the previous table so a reload refills Tables[0] instead of adding a
 				// second table beside it.
 				dsPatients.Reset();
@@ -162,15 +162,15 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
 			}
 			catch (Exception ex)
 			{
-				string text4 = string.Format("{0}Exception: {1}", Environment.NewLine, ex.Message);
-				MessageBox.Show(text4, "Erreur de lecture", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				string message = string.Format("{0}Exception: {1}", Environment.NewLine, ex.Message);
+				MessageBox.Show(message, "Erreur de lecture", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			finally
 			{
-				sQLiteCommand?.Dispose();
-				if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
+				command?.Dispose();
+				if (connection != null && connection.State == ConnectionState.Open)
 				{
-					sQLiteConnection.Close();
+					connection.Close();
 				}
 			}
 		}
@@ -178,39 +178,38 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void btnExporter_Click(object sender, EventArgs e)
 		{
-			string text = string.Empty;
+			string fichier = string.Empty;
 			folderBrowserDialog1.Description = "Répertoire pour l'export";
-			string text2;
+			string repertoire;
 			if (folderBrowserDialog1.ShowDialog(this) != DialogResult.Cancel)
 			{
-				text2 = folderBrowserDialog1.SelectedPath;
+				repertoire = folderBrowserDialog1.SelectedPath;
 				// Fixed file name in the chosen folder; an existing file there is deleted and
 				// replaced.
-				text = text2 + "\\ListeQuestionnairesAExporter.csv";
-				if (File.Exists(text))
+				fichier = repertoire + "\\ListeQuestionnairesAExporter.csv";
+				if (File.Exists(fichier))
 				{
-					File.Delete(text);
+					File.Delete(fichier);
 				}
 			}
 			else
 			{
 				return;
 			}
-			StreamWriter streamWriter = new StreamWriter(text, append: false, Encoding.UTF8);
+			StreamWriter streamWriter = new StreamWriter(fichier, append: false, Encoding.UTF8);
 			// Exports every column and row of the loaded table, whatever the grid shows or hides.
-			DataTable dataTable = dtPatients;
-			int count = dataTable.Columns.Count;
+			int count = dtPatients.Columns.Count;
 			for (int i = 0; i < count; i++)
 			{
 				// Header cells are the query's column names, joined by ';'.
-				streamWriter.Write(dataTable.Columns[i]);
+				streamWriter.Write(dtPatients.Columns[i]);
 				if (i < count - 1)
 				{
 					streamWriter.Write(";");
 				}
 			}
 			streamWriter.Write(streamWriter.NewLine);
-			foreach (DataRow row in dataTable.Rows)
+			foreach (DataRow row in dtPatients.Rows)
 			{
 				for (int j = 0; j < count; j++)
 				{
