@@ -24,13 +24,13 @@ stackTrace=new StackTrace();StackFrame[]frames=stackTrace.GetFrames();_callStack
 frame=frames[_callStackLevel];MethodBase caller=frame.GetMethod();MethodInfo method=caller as  MethodInfo;if(dispatcher==null||connectionId<=0||objectId<=0){
 // A local object is only a fallback: it is used when dispatcher, connection id or object id is
 // missing, and the call fails only if it is null as well.
-if(localObject==null){throw new  DispatcherException(string.Format("Cannot call remote method {0} because object is not initialized.",new object[]{method.Name}));}}
+if(localObject==null){throw new  DispatcherException(string.Format("Cannot call remote method {0} because object is not initialized.",method.Name));}}
 // Exceptions from the remote or local call are returned rather than thrown, so callers must pass
 // the result through HandleMethodCallResult, which rethrows them. Local calls look the method up
 // by its name and the calling method's parameter types, so an overload such as Add is chosen.
 if(dispatcher!=null&&connectionId>0&&objectId>0){try{result=dispatcher.CallServerMethod(connectionId,objectId,method,_parametersValues);
-}catch(Exception ex){result=ex;}}else{method=localObject.GetType().GetMethod(caller.Name,Array.ConvertAll(caller.GetParameters(),p=>p.ParameterType));if(method==null){throw new  DispatcherException(string.Format("Cannot call local method {0} because of invalid member for type {1}",new object[]{caller.Name,localObject.GetType().Name}));
-}try{result=method.Invoke(localObject,_parametersValues);}catch(Exception ex){result=ex;}}}else{throw new  DispatcherException(string.Format("Cannot determine remote method name because index {0} is out of callstack range",new object[]{_callStackLevel}));
+}catch(Exception ex){result=ex;}}else{method=localObject.GetType().GetMethod(caller.Name,Array.ConvertAll(caller.GetParameters(),p=>p.ParameterType));if(method==null){throw new  DispatcherException(string.Format("Cannot call local method {0} because of invalid member for type {1}",caller.Name,localObject.GetType().Name));
+}try{result=method.Invoke(localObject,_parametersValues);}catch(Exception ex){result=ex;}}}else{throw new  DispatcherException(string.Format("Cannot determine remote method name because index {0} is out of callstack range",_callStackLevel));
 }return result;}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]protected
 object CallMethod(Type _type,string _methodName)=>null;[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected void SetCurrentProperty(object _value){}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -39,7 +39,7 @@ protected object GetCurrentProperty()=>null;[System.Runtime.CompilerServices.Met
 protected object GetProperty(Type _type,string _propertyName)=>null;[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected object HandleMethodCallResult(object _callResult,Type _expectedType){if(_callResult is Exception){throw _callResult as Exception;
 }if((_expectedType==null)||(_callResult==null)){return _callResult;}Type resultType=_callResult.GetType();if(_expectedType.IsAssignableFrom(resultType)){return
-_callResult;}throw new Exception(string.Format("Returned Object Type [{0}] is not valid for expected return type [{1}]",new object[]{resultType.Name,_expectedType.Name}));
+_callResult;}throw new Exception(string.Format("Returned Object Type [{0}] is not valid for expected return type [{1}]",resultType.Name,_expectedType.Name));
 }public int ConnectionId{[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 get{return connectionId;}[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 set{connectionId=value;}}public int ObjectId{[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -728,7 +728,7 @@ namespace Quatevia.ePOP3.Network
 				{
 					//-----
 					// Levée d'une exception
-					throw new NetworkException(string.Format(StringTable.Get(11838), new object[] { Path.GetFileName(sourceFilePath), ex.Message }), ex);
+					throw new NetworkException(string.Format(StringTable.Get(11838), Path.GetFileName(sourceFilePath), ex.Message), ex);
 				}
 			}
 			else
@@ -767,13 +767,13 @@ namespace Quatevia.ePOP3.Network
 						{
 							//-----
 							// Levée d'une exception
-							throw new NetworkException(string.Format(StringTable.Get(11838), new object[] { Path.GetFileName(sourceFilePath), ex.Message }), ex);
+							throw new NetworkException(string.Format(StringTable.Get(11838), Path.GetFileName(sourceFilePath), ex.Message), ex);
 						}
 					}
 					else
 					{
 						// Levée d'une exception
-						throw new NetworkException(string.Format(StringTable.Get(12206), new object[] { Path.GetFileName(sourceFilePath) }));
+						throw new NetworkException(string.Format(StringTable.Get(12206), Path.GetFileName(sourceFilePath)));
 					}
 				}
 				finally
@@ -845,7 +845,7 @@ namespace Quatevia.ePOP3.Network
 				}
 				else
 				{
-					Abort(new NetworkException(string.Format(StringTable.Get(12266), new object[] { receivedData.GetType().Name, Id })));
+					Abort(new NetworkException(string.Format(StringTable.Get(12266), receivedData.GetType().Name, Id)));
 				}
 			}
 			return received;
