@@ -20,7 +20,7 @@ namespace FileCheck
             {
                 // The connection string is the resource prefix, then the database path, then the
                 // resource suffix.
-                string chaineConnexion = "" + MessageCatalog.ResourceStrings.GetString(6802) + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + MessageCatalog.ResourceStrings.GetString(6830);
+                string chaineConnexion = MessageCatalog.ResourceStrings.GetString(6802) + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + MessageCatalog.ResourceStrings.GetString(6830);
 
                 connexion = new SQLiteConnection(chaineConnexion);
 

@@ -19,7 +19,7 @@ namespace PatientExport
 
             try
             {
-                string chaineConnexion = "" + MessageCatalog.ResourceStrings.GetString(6208) + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + MessageCatalog.ResourceStrings.GetString(6236);
+                string chaineConnexion = MessageCatalog.ResourceStrings.GetString(6208) + Quatevia.Pmsi.ISatisfaction.Donnees.paramSQLite.baseSQLite + MessageCatalog.ResourceStrings.GetString(6236);
 
                 connexion = new SQLiteConnection(chaineConnexion);
 
