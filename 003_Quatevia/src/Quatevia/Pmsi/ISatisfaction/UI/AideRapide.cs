@@ -103,14 +103,14 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
 			this.Name = "AideRapide";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Aide Rapide";
-			this.Load += new System.EventHandler(this.APropos_Load);
+			this.Load += new System.EventHandler(this.AideRapide_Load);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 
 		}
 		#endregion
 
-		private void APropos_Load(object sender, System.EventArgs e)
+		private void AideRapide_Load(object sender, System.EventArgs e)
 		{
 			string Message = string.Empty;
 			string Message1 = string.Empty;

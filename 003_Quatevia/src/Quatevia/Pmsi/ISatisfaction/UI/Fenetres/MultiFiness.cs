@@ -321,7 +321,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
             string finessAppData;
             string message;
             QuateviaZipNetLib objZip;
-            string noFiness9;
+            string sousDossier;
             try
             {
                 // The check uses the current row, but the number taken on the next line comes from
@@ -343,13 +343,13 @@ namespace Quatevia.Pmsi.ISatisfaction.UI.Fenetres
                             // The first 13 characters, which are the number, a separator and the
                             // 3-character period, name the subfolder that Unzip creates inside
                             // Rep.Wks.
-                            noFiness9 = noFiness.Substring(0, 13);
+                            sousDossier = noFiness.Substring(0, 13);
                             //Le fichier peut déjà exister : it is deleted only when the saved base is there to replace it
-                            if (File.Exists(Rep.Wks + @"\" + noFiness9 + @"\" + Constantes.DbaseSqlite))
+                            if (File.Exists(Rep.Wks + @"\" + sousDossier + @"\" + Constantes.DbaseSqlite))
                                 File.Delete(Rep.Bd + @"\" + Constantes.DbaseSqlite);
                             //wks : répertoire de travail complet
-                            //noFiness9 = nom du sous dossier
-                            File.Copy(Rep.Wks + @"\" + noFiness9 + @"\" + Constantes.DbaseSqlite, Rep.Bd + @"\" + Constantes.DbaseSqlite);
+                            //sousDossier = nom du sous dossier
+                            File.Copy(Rep.Wks + @"\" + sousDossier + @"\" + Constantes.DbaseSqlite, Rep.Bd + @"\" + Constantes.DbaseSqlite);
 
                             //Il faut modifier le dernier No Finess, du fichier .ini pour mettre à jour dans l'appli.
                             Moteur.ChaineNoFiness = finessAppData;
