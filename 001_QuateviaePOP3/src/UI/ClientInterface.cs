@@ -48,15 +48,15 @@ namespace Quatevia.ePOP3.UI
 				private System.Windows.Forms.GroupBox connexionGroupBox;
 				private System.ComponentModel.IContainer components;
 				private System.Windows.Forms.Label label5;
-				private System.Windows.Forms.Button connectionButton;
-				private System.Windows.Forms.Button saveConnectionButton;
+				private System.Windows.Forms.Button clearBasketButton;
+				private System.Windows.Forms.Button saveToFileButton;
 				private System.Windows.Forms.Button suppressionButton;
 				private System.Windows.Forms.GroupBox groupBox1;
-				private System.Windows.Forms.Button sendBasketButton;
+				private System.Windows.Forms.Button browseButton;
 				private System.Windows.Forms.Label label2;
 				private System.Windows.Forms.RichTextBox commentaireTextBox;
 				private System.Windows.Forms.DataGridView basketDataGridVw;
-				private System.Windows.Forms.Button saveToFileButton;
+				private System.Windows.Forms.Button sendBasketButton;
 				private ConfigurationInterface configurationInterface1;
 
 			#endregion // Interface controls
@@ -703,14 +703,14 @@ namespace Quatevia.ePOP3.UI
 			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle3 = new System.Windows.Forms.DataGridViewCellStyle();
 			Quatevia.ePOP3.EPOPClientConfiguration epopClientConfiguration1 = new Quatevia.ePOP3.EPOPClientConfiguration();
 			this.label5 = new System.Windows.Forms.Label();
-			this.connectionButton = new System.Windows.Forms.Button();
-			this.saveConnectionButton = new System.Windows.Forms.Button();
+			this.clearBasketButton = new System.Windows.Forms.Button();
+			this.saveToFileButton = new System.Windows.Forms.Button();
 			this.suppressionButton = new System.Windows.Forms.Button();
 			this.connexionGroupBox = new System.Windows.Forms.GroupBox();
-			this.saveToFileButton = new System.Windows.Forms.Button();
+			this.sendBasketButton = new System.Windows.Forms.Button();
 			this.label2 = new System.Windows.Forms.Label();
 			this.commentaireTextBox = new System.Windows.Forms.RichTextBox();
-			this.sendBasketButton = new System.Windows.Forms.Button();
+			this.browseButton = new System.Windows.Forms.Button();
 			this.basketDataGridVw = new System.Windows.Forms.DataGridView();
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
 			this.configurationInterface1 = new ConfigurationInterface();
@@ -731,27 +731,27 @@ namespace Quatevia.ePOP3.UI
 			this.label5.Text = "Erreurs de traitement des paquets";
 			this.label5.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
-			// connectionButton
+			// clearBasketButton
 			// 
-			this.connectionButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.connectionButton.Location = new System.Drawing.Point(667, 97);
-			this.connectionButton.Name = "connectionButton";
-			this.connectionButton.Size = new System.Drawing.Size(75, 23);
-			this.connectionButton.TabIndex = 4;
-			this.connectionButton.Text = "Retirer";
-			this.connectionButton.UseVisualStyleBackColor = true;
-			this.connectionButton.Click += new System.EventHandler(this.ClearBasketButton_Click);
+			this.clearBasketButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.clearBasketButton.Location = new System.Drawing.Point(667, 97);
+			this.clearBasketButton.Name = "clearBasketButton";
+			this.clearBasketButton.Size = new System.Drawing.Size(75, 23);
+			this.clearBasketButton.TabIndex = 4;
+			this.clearBasketButton.Text = "Retirer";
+			this.clearBasketButton.UseVisualStyleBackColor = true;
+			this.clearBasketButton.Click += new System.EventHandler(this.ClearBasketButton_Click);
 			// 
-			// saveConnectionButton
+			// saveToFileButton
 			// 
-			this.saveConnectionButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.saveConnectionButton.Location = new System.Drawing.Point(667, 126);
-			this.saveConnectionButton.Name = "saveConnectionButton";
-			this.saveConnectionButton.Size = new System.Drawing.Size(75, 23);
-			this.saveConnectionButton.TabIndex = 5;
-			this.saveConnectionButton.Text = "Générer";
-			this.saveConnectionButton.UseVisualStyleBackColor = true;
-			this.saveConnectionButton.Click += new System.EventHandler(this.saveToFileButton_Click);
+			this.saveToFileButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.saveToFileButton.Location = new System.Drawing.Point(667, 126);
+			this.saveToFileButton.Name = "saveToFileButton";
+			this.saveToFileButton.Size = new System.Drawing.Size(75, 23);
+			this.saveToFileButton.TabIndex = 5;
+			this.saveToFileButton.Text = "Générer";
+			this.saveToFileButton.UseVisualStyleBackColor = true;
+			this.saveToFileButton.Click += new System.EventHandler(this.saveToFileButton_Click);
 			// 
 			// suppressionButton
 			// 
@@ -767,15 +767,15 @@ namespace Quatevia.ePOP3.UI
 			// connexionGroupBox
 			// 
 			this.connexionGroupBox.BackColor = System.Drawing.Color.Transparent;
-			this.connexionGroupBox.Controls.Add(this.saveToFileButton);
+			this.connexionGroupBox.Controls.Add(this.sendBasketButton);
 			this.connexionGroupBox.Controls.Add(this.basketDataGridVw);
 			this.connexionGroupBox.Controls.Add(this.label2);
 			this.connexionGroupBox.Controls.Add(this.commentaireTextBox);
 			this.connexionGroupBox.Controls.Add(this.label5);
-			this.connexionGroupBox.Controls.Add(this.saveConnectionButton);
-			this.connexionGroupBox.Controls.Add(this.connectionButton);
+			this.connexionGroupBox.Controls.Add(this.saveToFileButton);
+			this.connexionGroupBox.Controls.Add(this.clearBasketButton);
 			this.connexionGroupBox.Controls.Add(this.suppressionButton);
-			this.connexionGroupBox.Controls.Add(this.sendBasketButton);
+			this.connexionGroupBox.Controls.Add(this.browseButton);
 			this.connexionGroupBox.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
 			this.connexionGroupBox.Location = new System.Drawing.Point(6, 6);
 			this.connexionGroupBox.Name = "connexionGroupBox";
@@ -784,16 +784,16 @@ namespace Quatevia.ePOP3.UI
 			this.connexionGroupBox.TabStop = false;
 			this.connexionGroupBox.Text = "Lot client";
 			// 
-			// saveToFileButton
+			// sendBasketButton
 			// 
-			this.saveToFileButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.saveToFileButton.Location = new System.Drawing.Point(667, 156);
-			this.saveToFileButton.Name = "saveToFileButton";
-			this.saveToFileButton.Size = new System.Drawing.Size(75, 23);
-			this.saveToFileButton.TabIndex = 6;
-			this.saveToFileButton.Text = "Envoyer";
-			this.saveToFileButton.UseVisualStyleBackColor = true;
-			this.saveToFileButton.Click += new System.EventHandler(this.sendBasketButton_Click);
+			this.sendBasketButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.sendBasketButton.Location = new System.Drawing.Point(667, 156);
+			this.sendBasketButton.Name = "sendBasketButton";
+			this.sendBasketButton.Size = new System.Drawing.Size(75, 23);
+			this.sendBasketButton.TabIndex = 6;
+			this.sendBasketButton.Text = "Envoyer";
+			this.sendBasketButton.UseVisualStyleBackColor = true;
+			this.sendBasketButton.Click += new System.EventHandler(this.sendBasketButton_Click);
 			// 
 			// label2
 			// 
@@ -815,17 +815,17 @@ namespace Quatevia.ePOP3.UI
 			this.commentaireTextBox.TabIndex = 0;
 			this.commentaireTextBox.Text = "";
 			// 
-			// sendBasketButton
+			// browseButton
 			// 
-			this.sendBasketButton.AccessibleDescription = "";
-			this.sendBasketButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.sendBasketButton.Location = new System.Drawing.Point(667, 39);
-			this.sendBasketButton.Name = "sendBasketButton";
-			this.sendBasketButton.Size = new System.Drawing.Size(75, 23);
-			this.sendBasketButton.TabIndex = 2;
-			this.sendBasketButton.Text = "Parcourir";
-			this.sendBasketButton.UseVisualStyleBackColor = true;
-			this.sendBasketButton.Click += new System.EventHandler(this.BrowseButton_Click);
+			this.browseButton.AccessibleDescription = "";
+			this.browseButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.browseButton.Location = new System.Drawing.Point(667, 39);
+			this.browseButton.Name = "browseButton";
+			this.browseButton.Size = new System.Drawing.Size(75, 23);
+			this.browseButton.TabIndex = 2;
+			this.browseButton.Text = "Parcourir";
+			this.browseButton.UseVisualStyleBackColor = true;
+			this.browseButton.Click += new System.EventHandler(this.BrowseButton_Click);
 			// 
 			// basketDataGridVw
 			// 

@@ -48,7 +48,7 @@ namespace Quatevia.Tests.ePOP3
                 }
                 Assert.Equal(new[] { "123456789.RSS.2026.3.pop" }, Directory.GetFiles(envoi).Select(Path.GetFileName));
 
-                Dialogs.Answer(() => Dialogs.Click(client, "connectionButton"), DialogResult.Yes);
+                Dialogs.Answer(() => Dialogs.Click(client, "clearBasketButton"), DialogResult.Yes);
                 Assert.Equal(0, grille.Rows.Count);
                 fenetre.Close();
             }

@@ -97,7 +97,7 @@ namespace Quatevia.Tests.ePOP3
                 client.AddToBasket(BasketTests.Archive(dossier, "petit", "987654321", "4"));
 
                 // "Envoyer", then the window closes without asking about the batch.
-                Assert.Empty(Dialogs.Answer(() => { Dialogs.Click(client, "saveToFileButton"); fenetre.Close(); }));
+                Assert.Empty(Dialogs.Answer(() => { Dialogs.Click(client, "sendBasketButton"); fenetre.Close(); }));
                 Assert.True(fenetre.IsDisposed);
                 Assert.Equal("Traitement du panier terminé !", derniere);
                 Assert.Equal(dossiers, Directory.GetDirectories(travail, "ePOP3-*").Length);
