@@ -335,7 +335,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
             this.btnExporter.TabIndex = 31;
             this.btnExporter.Text = "Exporter";
             this.btnExporter.UseVisualStyleBackColor = true;
-            this.btnExporter.Click += new EventHandler(this.btnInitialiser_Click);
+            this.btnExporter.Click += new EventHandler(this.btnExporter_Click);
             this.tbDossier.BorderStyle = BorderStyle.FixedSingle;
             this.tbDossier.Location = new Point(10, 28);
             this.tbDossier.Name = "tbDossier";
@@ -884,7 +884,7 @@ namespace Quatevia.Pmsi.ISatisfaction.UI
         /// Export button. The current ticks are saved first, and a failed save cancels the export,
         /// so the generated file always reflects the selection on screen.
         /// </summary>
-        private void btnInitialiser_Click(object sender, EventArgs e)
+        private void btnExporter_Click(object sender, EventArgs e)
         {
             try
             {
