@@ -176,7 +176,7 @@ namespace Quatevia.Pmsi.ISatisfaction.Metier
 				connection = new SQLiteConnection(connectionString);
 				connection.Open();
 				command = connection.CreateCommand();
-				// The current period'ex row gets the period after the one just exported, the last
+				// The current period's row gets the period after the one just exported, the last
 				// period staying the last.
 				command.CommandText = "UPDATE PARAMETRES SET VAL=@val WHERE CLE='PERIODEENC'";
 				command.Parameters.AddWithValue("@val", Math.Min(int.Parse(Moteur.ChaineNumPeriode) + 1, 4).ToString());
